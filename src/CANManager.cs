@@ -5,18 +5,6 @@ using UnityEngine;
 using Peak.Can.Basic;
 using PCAN = Peak.Can.Basic.PCANBasic;
 
-/// <summary>
-/// None is the only non-operational value. SetCANMode ignores it.
-/// </summary>
-public enum CANMode : byte
-{
-    None = 0xFF,
-    OneByte = 0x01,
-    TwoByteTwoID = 0x02,
-    TwoByteOneID = 0x03,
-    CAN20 = 0x04
-}
-
 public static class CANModeExtensions
 {
     public static bool IsOperational(this CANMode mode)
@@ -540,10 +528,10 @@ public class CANParser
             return false;
         }
 
-        // Heatmap 센서는 모드 체크 우회
-        if (windowMode == WindowMode.Heatmap)
+        // ProtoType 센서는 모드 체크 우회
+        if (SensorFrameLayout.IsAlwaysTwoByteTwoId(baseId))
         {
-            // Heatmap frames skip both the mode lookup and the DLC check and are always read as
+            // ProtoType frames skip both the mode lookup and the DLC check and are always read as
             // TwoByteTwoID.
             sensorData = ParseTwoByteTwoID(frame);
             return sensorData != null;

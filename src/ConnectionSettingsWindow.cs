@@ -46,7 +46,6 @@ public class ConnectionSettingsWindow : LayoutWindow
     [SerializeField] private TMP_Text        dataBitRateText;
     [SerializeField] private TMP_Text        dataSamplePointText;
 
-    [Header("Dropdown Options")]
     public static uint[] fClockValues  => CANFDTimingUtility.FClockValues;
     public static uint[] prescalerValues    => CANFDTimingUtility.PrescalerValues;
 

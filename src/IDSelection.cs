@@ -381,7 +381,7 @@ public class IDSelectionWindow : LayoutWindow
     }
 
     /// <summary>
-    /// Only the model, graph and contact-point types are initialized. The title is the type plus
+    /// Only the value, model, graph and contact-point types are initialized. The title is the type plus
     /// the hex ID, for example "Graph_0x100" for id 0x100.
     /// </summary>
     public void CreateWindow(WindowType type, IDSelectionPresetData presetData)
@@ -389,7 +389,7 @@ public class IDSelectionWindow : LayoutWindow
         GameObject windowObj = WindowFactory.instance.SpawnWindowFloating(type, presetData.mode, presetData.id);
         LayoutWindow window = windowObj.GetComponent<LayoutWindow>();
 
-        if (type == WindowType.ModelBaseCoord || type == WindowType.ModelChangePose || type == WindowType.ModelContinousMotion
+        if (type == WindowType.Value || type == WindowType.Model || type == WindowType.ContactPoint
             || type == WindowType.Graph || type == WindowType.ContactPointList)
         {
             window.Initialize($"{type}_0x{presetData.id:X}", type, presetData.mode, presetData.id);

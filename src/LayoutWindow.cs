@@ -43,7 +43,7 @@ public class LayoutWindow : MonoBehaviour, IPointerDownHandler, IEventSystemHand
 		closeButton.window = this;
 	}
 
-	public virtual void Initialize(string windowName, WindowType windowType, WindowMode windowMode, uint targetID = 0u)
+	public virtual void Initialize(string windowName, WindowType windowType, WindowMode windowMode = WindowMode.Index, uint targetID = 0u)
 	{
 		this.windowName = windowName;
 		nameText.text = windowName;

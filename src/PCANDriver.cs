@@ -11,8 +11,10 @@ using ClassicFlags = Peak.Can.Basic.TPCANMessageType;
 /// </summary>
 public class PCANDriver : CANDriverBase
 {
+    public const BusHandle PCANChannel = BusHandle.PCAN_USBBUS1;
+
     private readonly CANFDSettings connectionSettings;
-    private readonly BusHandle handle = BusHandle.PCAN_USBBUS1;
+    private readonly BusHandle handle = PCANChannel;
     private bool isFdMode;
 
     public PCANDriver(CANFDSettings connectionSettings)

@@ -96,8 +96,8 @@ public class SaveDataManager : Singleton<SaveDataManager>
             return;
 
         IDSelectionManager.instance.saveData = currentSaveData.idSelectionSaveData;
-        // Keeps null entries and presets whose mode is None, and removes every other preset.
-        IDSelectionManager.instance.saveData.presets.RemoveAll(p => p != null && p.mode != CANMode.None);
+        // Removes null entries and presets whose mode is not a WindowMode, and keeps every valid preset.
+        IDSelectionManager.instance.saveData.presets.RemoveAll(p => p == null || !Enum.IsDefined(typeof(WindowMode), p.mode));
         IDSelectionManager.instance.EnsureDefaults();
     }
 

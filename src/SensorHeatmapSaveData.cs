@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Root save object. Normalize replaces null sections with defaults and normalizes each one; root
-/// and idSelectionSaveData are left as loaded.
+/// is left as loaded.
 /// </summary>
 [Serializable]
 public class SensorHeatmapSaveData
@@ -41,10 +41,16 @@ public class SensorHeatmapSaveData
             transmissionSaveData = TransmissionSaveData.CreateDefault();
         }
 
+        if (idSelectionSaveData == null)
+        {
+            idSelectionSaveData = IDSelectionSaveData.CreateDefault();
+        }
+
         // These calls run after the null replacements, so they never see null.
         connectionSettings.Normalize();
         programSettings.Normalize();
         transmissionSaveData.Normalize();
+        idSelectionSaveData.Normalize();
     }
 
     public static SensorHeatmapSaveData CreateDefault()

@@ -1,14 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum WindowCategory
-{
-    Model,
-    ContactPoint,
-    Graph,
-    Transmission
-}
-
 public class WindowCategoryPopup : Singleton<WindowCategoryPopup>
 {
     // 각 버튼의 컴포넌트 (카테고리별 생성 트리거)

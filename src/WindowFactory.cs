@@ -2,13 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-[Serializable]
-public class WindowPrefabEntry
-{
-    public WindowType type;
-    public GameObject prefab;
-}
-
 /// <summary>
 /// Creates windows from prefabs keyed by WindowType, optionally wrapped in a centred floating
 /// window.
