@@ -205,11 +205,10 @@ namespace UnityEngine
             Running = false;
         }
 
-        /// <summary>For tests: a fresh player, as after Unity's domain reload.</summary>
+        /// <summary>For tests: play mode stops (as at quit), then a fresh player, as after Unity's domain reload.</summary>
         public static void Reset()
         {
-            foreach (GameObject root in roots.ToArray()) ScheduleDestroy(root);
-            ProcessDestroys();
+            if (Running) Quit();
             roots.Clear();
             behaviours.Clear();
             coroutines.Clear();
