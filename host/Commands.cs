@@ -31,6 +31,7 @@ public static class Commands
                     if (Find<TMP_InputField>(words[1], output) is TMP_InputField field)
                     {
                         string text = rest.Substring(words[1].Length).Trim();
+                        EventSystem.current?.SetSelectedGameObject(field.gameObject);
                         field.text = text;
                         field.onEndEdit.Invoke(text);
                     }
@@ -159,7 +160,9 @@ public static class Commands
     public static void Show(TextWriter output)
     {
         LayoutWindow[] windows = Object.FindObjectsByType<LayoutWindow>(FindObjectsSortMode.None);
-        output.WriteLine($"== {windows.Length} window(s), screen {Screen.width}x{Screen.height}");
+        GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+        output.WriteLine($"== {windows.Length} window(s), screen {Screen.width}x{Screen.height}"
+            + (selected != null ? $", selected {Path(selected)}" : string.Empty));
         foreach (LayoutWindow window in windows)
         {
             var rect = (RectTransform)window.transform;
@@ -169,6 +172,8 @@ public static class Commands
             foreach (TMP_Text text in window.GetComponentsInChildren<TMP_Text>())
                 if (!string.IsNullOrEmpty(text.text))
                     output.WriteLine("  " + text.name + ": " + text.text.TrimEnd().Replace("\n", "\n    "));
+            foreach (RawImage image in window.GetComponentsInChildren<RawImage>())
+                if (image.texture != null) output.WriteLine($"  {image.name}: texture {image.texture.width}x{image.texture.height}");
         }
     }
 }

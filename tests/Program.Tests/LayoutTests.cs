@@ -53,23 +53,23 @@ public class LayoutTests : TestScene
     {
         StartProgram();
         Click("Settings");
-        Click("Settings/ProgramSettings");
-        var slider = Commands.Find("ProgramSettings/RadiusSlider", System.Console.Out).GetComponent<Slider>();
-        var input = Commands.Find("ProgramSettings/RadiusInput", System.Console.Out).GetComponent<TMP_InputField>();
+        Click("SettingsWindow/ProgramSettings");
+        var slider = Commands.Find("ProgramSettingsWindow/RadiusSlider", System.Console.Out).GetComponent<Slider>();
+        var input = Commands.Find("ProgramSettingsWindow/RadiusInput", System.Console.Out).GetComponent<TMP_InputField>();
         int sliderEvents = 0;
         slider.onValueChanged.AddListener(_ => sliderEvents++);
 
-        Command("type ProgramSettings/RadiusInput 12");
+        Command("type ProgramSettingsWindow/RadiusInput 12");
         Assert.Equal(10f, SettingsManager.instance.settingsData.radius);
         Assert.Equal(10f, slider.value);
         Assert.Equal("10.00", input.text);
 
-        Command("type ProgramSettings/RadiusInput abc");
+        Command("type ProgramSettingsWindow/RadiusInput abc");
         Assert.Equal("10.00", input.text);
         Assert.Equal(10f, SettingsManager.instance.settingsData.radius);
 
-        Command("type ProgramSettings/GraphRangeInput 12.5");
-        Assert.Equal("200", Commands.Find("ProgramSettings/GraphRangeInput", System.Console.Out).GetComponent<TMP_InputField>().text);
+        Command("type ProgramSettingsWindow/GraphRangeInput 12.5");
+        Assert.Equal("200", Commands.Find("ProgramSettingsWindow/GraphRangeInput", System.Console.Out).GetComponent<TMP_InputField>().text);
         Assert.Equal(0, sliderEvents);
     }
 }

@@ -43,6 +43,18 @@ public abstract class TestScene : IDisposable
 
     protected void Click(string name) => Command("click " + name);
 
+    protected static T Find<T>(string name) => Commands.Find(name, TextWriter.Null).GetComponent<T>();
+
+    protected static bool IsActive(string name) => Commands.Find(name, TextWriter.Null) != null;
+
+    /// <summary>The host's commands, one a line.</summary>
+    protected void Commands_(params string[] lines)
+    {
+        foreach (string line in lines) Command(line);
+    }
+
+    protected static string SpyText => SpyManager.instance.CurrentText;
+
     /// <summary>One of the host's input commands, and the frames it asks for.</summary>
     protected string Command(string line)
     {
