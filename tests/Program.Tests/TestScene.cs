@@ -33,9 +33,10 @@ public abstract class TestScene : IDisposable
 
     protected static void Run(int frames) => EngineLoop.RunFrames(frames);
 
-    protected static void RunUntil(Func<bool> condition, int maxFrames = 300)
+    protected static void RunUntil(Func<bool> condition, double seconds = 5)
     {
-        for (int i = 0; i < maxFrames && !condition(); i++) EngineLoop.RunFrames(1);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < seconds) EngineLoop.RunFrames(1);
         Assert.True(condition(), "condition not reached");
     }
 

@@ -39,7 +39,7 @@ public class ViewTests : TestScene
         Assert.EndsWith(",\"(1.0000,0.0000,0.0000)\",\"(1.5000,0.0000,0.0000)\",None", log[1]);
 
         OpenWindow("ContactPoint", "ContactPoint");
-        RunUntil(() => Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None).Length == 2, 45);
+        RunUntil(() => Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None).Length == 2, 1);
         Assert.All(Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None),
             marker => Assert.Equal(LayerMask.NameToLayer("Contact Point Ptype"), marker.gameObject.layer));
 
