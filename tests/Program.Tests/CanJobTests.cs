@@ -179,6 +179,13 @@ public class CanJobTests : TestScene
         can.ApplyConnectionSettings();
         Assert.Equal("Default", can.currentSettings.name);
         Assert.Contains("CAN 연결 설정이 준비되지 않아 기본 프리셋을 사용합니다.", logs);
+
+        // A bad saved preset is corrected to the smallest valid timing before it is used.
+        var settings = new ConnectionSettingsData();
+        settings.canfdSettings.Add(new CANFDSettings { name = "bad", nom_tseg1 = 0, nom_tseg2 = 2, nom_sjw = 5, data_tseg2 = 0, data_sjw = 3 });
+        Assert.True(settings.TryGetSelectedPreset(out CANFDSettings corrected, out _));
+        Assert.Equal((1u, 2u, 2u, 1u, 1u, 80000000u), (corrected.nom_tseg1, corrected.nom_tseg2, corrected.nom_sjw,
+            corrected.data_tseg2, corrected.data_sjw, corrected.f_clock));
         RunUntil(() => can.CurrentMode.Count == 4 && TxLines().Length >= 6);
         can.SetCANMode(CANMode.TwoByteTwoID, WindowMode.Index);
         can.SetCANMode(CANMode.None, WindowMode.Index);

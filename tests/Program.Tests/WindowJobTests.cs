@@ -110,10 +110,14 @@ public class WindowJobTests : TestScene
         StartProgram();
         Commands_("click Settings", "click SettingsWindow/ProgramSettings",
             "slide ProgramSettingsWindow/RadiusSlider 7", "type ProgramSettingsWindow/GraphRangeInput 5",
-            "type ProgramSettingsWindow/IntensityInput 9");
+            "type ProgramSettingsWindow/IntensityInput 9", "slide ProgramSettingsWindow/EmaAlphaSlider 1");
+        for (int i = 0; i < 6; i++)
+            AppendFrames((0x1, U16(new[] { i < 5 ? 1000 : 1100, 1000, 1000, 1000 })), (0x2, U16(new[] { 1000, 1000, 1000 }, 25, 0)));
+        HeatmapSensorManager heatmap = HeatmapSensorManager.instances[0x1];
+        RunUntil(() => heatmap.sensorValues[0] > 0f);
+        Assert.Equal(1f, heatmap.sensorValues[0]);
         Run(6);
 
-        HeatmapSensorManager heatmap = HeatmapSensorManager.instances[0x1];
         Material material = heatmap.GetComponentInChildren<Renderer>().material;
         Assert.Equal(7f, material.GetFloat("_Radius"));
         Assert.Equal(5f, material.GetFloat("_Intensity"));
