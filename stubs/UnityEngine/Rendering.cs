@@ -8,7 +8,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
     public sealed class Camera : Behaviour
     {
@@ -85,7 +85,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalInt(int nameID, int value) => globalInts[nameID] = value;
-        public static int GetGlobalInt(string name) => globalInts.TryGetValue(PropertyToID(name), out int value) ? value : 0;
     }
 
     public class Material : Object
@@ -108,7 +107,6 @@ namespace UnityEngine
         public void SetFloatArray(string name, float[] array) => values[name] = (float[])array.Clone();
         public void SetVectorArray(string name, Vector4[] array) => values[name] = (Vector4[])array.Clone();
         public float GetFloat(string name) => values.TryGetValue(name, out object v) ? Convert.ToSingle(v) : 0f;
-        public int GetInt(string name) => values.TryGetValue(name, out object v) ? Convert.ToInt32(v) : 0;
         public float[] GetFloatArray(string name) => values.TryGetValue(name, out object v) ? (float[])v : null;
     }
 
@@ -120,20 +118,16 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture { }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public sealed class RenderTexture : Texture
     {
         private bool created;
-        public int depth { get; }
-        public RenderTextureFormat format { get; }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
         public bool Create() => created = true;

@@ -86,7 +86,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4 }
+    public enum CanvasUpdate { PostLayout = 2 }
 
     public class VertexHelper
     {
