@@ -85,6 +85,7 @@ namespace UnityEngine
         }
 
         public static void SetGlobalInt(int nameID, int value) => globalInts[nameID] = value;
+        public static int GetGlobalInt(string name) => globalInts.TryGetValue(PropertyToID(name), out int value) ? value : 0;
     }
 
     public class Material : Object

@@ -59,6 +59,9 @@ public class ViewTests : TestScene
         var model = Object.FindObjectsByType<ModelWindow>(FindObjectsSortMode.None).Single();
         var view = Find<UnityEngine.UI.RawImage>("ModelWindow/View");
         Assert.Equal((300, 270), (view.texture.width, view.texture.height));
+        Shader.SetGlobalInt(Shader.PropertyToID("_CameraBaseID"), 0);
+        Run(1);
+        Assert.Equal(1, Shader.GetGlobalInt("_CameraBaseID"));
         Command("drag ModelWindow/TitleBar 480 400 480 250");
         Assert.Equal((960, 470), (view.texture.width, view.texture.height));
 
