@@ -64,7 +64,7 @@ namespace UnityEngine
 
         // ---------- messages ----------
 
-        internal static bool Invoke(MonoBehaviour behaviour, string message)
+        internal static void Invoke(MonoBehaviour behaviour, string message)
         {
             Type type = behaviour.GetType();
             if (!messages.TryGetValue((type, message), out MethodInfo method))
@@ -74,10 +74,9 @@ namespace UnityEngine
                         | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 messages[(type, message)] = method;
             }
-            if (method == null) return false;
+            if (method == null) return;
             try { method.Invoke(behaviour, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-            return true;
         }
 
         internal static void OnComponentAdded(Component component)

@@ -47,11 +47,11 @@ public class CanJobTests : TestScene
         StartProgram();
         List<string> warnings = Warnings();
         HeatmapSensorManager index = HeatmapSensorManager.instances[0x240];
-        Commands_("click New", "click CategoryPopup/Transmission");
+        Enter("click New", "click CategoryPopup/Transmission");
 
         void Switch(int row, CANMode mode)
         {
-            Commands_($"click TransmissionWindow/Presets/TransmissionPresetRow#{row}", "click TransmissionWindow/Send");
+            Enter($"click TransmissionWindow/Presets/TransmissionPresetRow#{row}", "click TransmissionWindow/Send");
             RunUntil(() => CANManager.instance.CurrentMode[WindowMode.Index] == mode);
             Assert.Contains($"{row:X3} 1 0{row}", TxLines().Last());
         }
@@ -92,7 +92,7 @@ public class CanJobTests : TestScene
     public void ValueWindowShowsTheSelectedSensorsAndTemperature()
     {
         StartProgram();
-        Commands_("click New", "click CategoryPopup/Model", "click TypePopup/Value", "click IDSelectionWindow/Presets/IDPresetRow",
+        Enter("click New", "click CategoryPopup/Model", "click TypePopup/Value", "click IDSelectionWindow/Presets/IDPresetRow",
             "slide ValueWindow/Range/MinSlider 1", "slide ValueWindow/Range/MaxSlider 2");
         Assert.Equal("MIN:02~MAX:03", Find<TMP_Text>("ValueWindow/Range/RangeText").text);
         ProtoTypeSamples(5, 1000, 25);
@@ -107,9 +107,9 @@ public class CanJobTests : TestScene
     public void GraphDrawsTheToggledLinesAndLogsToCsv()
     {
         StartProgram();
-        Commands_("click New", "click CategoryPopup/Graph", "click IDSelectionWindow/Presets/IDPresetRow");
+        Enter("click New", "click CategoryPopup/Graph", "click IDSelectionWindow/Presets/IDPresetRow");
         var graph = Object.FindObjectsByType<UIGraph>(FindObjectsSortMode.None).Single();
-        Commands_("toggle GraphWindow/Toggle_Line_1 on", "click GraphWindow/StartLog");
+        Enter("toggle GraphWindow/Toggle_Line_1 on", "click GraphWindow/StartLog");
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, graph.selectedSensors);
         ProtoTypeSamples(5, 1000, 25);
         ProtoTypeSamples(3, 1100, 25);

@@ -49,7 +49,7 @@ public abstract class TestScene : IDisposable
     protected static bool IsActive(string name) => Commands.Find(name, TextWriter.Null) != null;
 
     /// <summary>The host's commands, one a line.</summary>
-    protected void Commands_(params string[] lines)
+    protected void Enter(params string[] lines)
     {
         foreach (string line in lines) Command(line);
     }

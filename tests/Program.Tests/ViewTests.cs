@@ -16,7 +16,7 @@ public class ViewTests : TestScene
 
     private void OpenWindow(string category, string type)
     {
-        Commands_("click New", "click CategoryPopup/" + category, "click TypePopup/" + type, "click IDSelectionWindow/Presets/IDPresetRow");
+        Enter("click New", "click CategoryPopup/" + category, "click TypePopup/" + type, "click IDSelectionWindow/Presets/IDPresetRow");
     }
 
     private static Transform Named(string name) =>
@@ -46,7 +46,7 @@ public class ViewTests : TestScene
         Transform pivot = Named("ContactPointWindowPivot");
         Transform camera = Named("ContactPointWindowCamera");
         Quaternion before = pivot.rotation;
-        Commands_("mouse 480 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
+        Enter("mouse 480 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
         Assert.NotEqual(before, pivot.rotation);
         Assert.Equal(-27.5f, camera.localPosition.z, 3);
     }
@@ -68,11 +68,11 @@ public class ViewTests : TestScene
         OpenWindow("Model", "Value");
         Transform pivot = Named("ModelWindowPivot");
         Quaternion before = pivot.rotation;
-        Commands_("mouse 480 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
+        Enter("mouse 480 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
         Assert.Equal(before, pivot.rotation);
         Assert.Equal(-30f, Named("ModelWindowCamera").localPosition.z, 3);
 
-        Commands_("mouse 50 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
+        Enter("mouse 50 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
         Assert.NotEqual(before, pivot.rotation);
         Assert.Equal(-27.5f, Named("ModelWindowCamera").localPosition.z, 3);
 

@@ -25,7 +25,7 @@ public class WindowJobTests : TestScene
         Click("TypePopup/Value");
         Assert.False(IsActive("CategoryPopup") || IsActive("TypePopup"));
 
-        Commands_("type IDSelectionWindow/ID 10", "click IDSelectionWindow/Add");
+        Enter("type IDSelectionWindow/ID 10", "click IDSelectionWindow/Add");
         Assert.Equal("(ProtoType) 0x10 ~ 0x11", Find<TMP_Text>("IDSelectionWindow/Presets/IDPresetRow/Label#2").text);
         Assert.True(HeatmapSensorManager.instances.ContainsKey(0x10));
 
@@ -41,7 +41,7 @@ public class WindowJobTests : TestScene
         Assert.Equal(new uint[] { 0x1 }, IDSelectionManager.instance.UserPresets.Select(p => p.id));
 
         Click("IDSelectionWindow/TitleBar/Close");
-        Commands_("mouse 900 100", "click New", "mouse 5 5", "press 0", "release 0");
+        Enter("mouse 900 100", "click New", "mouse 5 5", "press 0", "release 0");
         Assert.False(IsActive("CategoryPopup"));
     }
 
@@ -51,7 +51,7 @@ public class WindowJobTests : TestScene
         StartProgram();
         OpenIdSelection("Graph");
         foreach (string id in new[] { "zz", "0x100", "2" })
-            Commands_("type IDSelectionWindow/ID " + id, "click IDSelectionWindow/Add");
+            Enter("type IDSelectionWindow/ID " + id, "click IDSelectionWindow/Add");
 
         Assert.Contains("CAN ID 형식이 잘못되었습니다.", SpyText);
         Assert.Contains("ProtoType CAN ID는 0xFF를 초과할 수 없습니다.", SpyText);
@@ -62,7 +62,7 @@ public class WindowJobTests : TestScene
 
     private void AddTransmissionPreset(string name, string id, string dlc, string data, int parseMode = 0)
     {
-        Commands_($"type TransmissionWindow/Name {name}", $"type TransmissionWindow/ID {id}", $"type TransmissionWindow/DLC {dlc}",
+        Enter($"type TransmissionWindow/Name {name}", $"type TransmissionWindow/ID {id}", $"type TransmissionWindow/DLC {dlc}",
             $"type TransmissionWindow/Data {data}", $"choose TransmissionWindow/ParseMode {parseMode}", "click TransmissionWindow/Add");
     }
 
@@ -108,7 +108,7 @@ public class WindowJobTests : TestScene
     public void ProgramSettingsReachTheHeatmapAndItsHistory()
     {
         StartProgram();
-        Commands_("click Settings", "click SettingsWindow/ProgramSettings",
+        Enter("click Settings", "click SettingsWindow/ProgramSettings",
             "slide ProgramSettingsWindow/RadiusSlider 7", "type ProgramSettingsWindow/GraphRangeInput 5",
             "type ProgramSettingsWindow/IntensityInput 9", "slide ProgramSettingsWindow/EmaAlphaSlider 1");
         for (int i = 0; i < 6; i++)
@@ -129,27 +129,27 @@ public class WindowJobTests : TestScene
     public void ConnectionSettingsEditPresetsAndApplyReconnects()
     {
         StartProgram();
-        Commands_("click Settings", "click SettingsWindow/ConnectionSettings");
+        Enter("click Settings", "click SettingsWindow/ConnectionSettings");
         Assert.Equal("1000.00 kbps", Find<TMP_Text>("ConnectionSettingsWindow/NominalBitRate").text);
         Assert.Equal("87.50 %", Find<TMP_Text>("ConnectionSettingsWindow/NominalSamplePoint").text);
 
-        Commands_("click ConnectionSettingsWindow/Edit", "click ConnectionSettingsWindow/Delete");
+        Enter("click ConnectionSettingsWindow/Edit", "click ConnectionSettingsWindow/Delete");
         Assert.Contains("Default 프리셋은 수정할 수 없습니다.", SpyText);
         Assert.Contains("Default 프리셋은 삭제할 수 없습니다.", SpyText);
 
-        Commands_("choose ConnectionSettingsWindow/FClock 2", "type ConnectionSettingsWindow/NominalTSeg1 31",
+        Enter("choose ConnectionSettingsWindow/FClock 2", "type ConnectionSettingsWindow/NominalTSeg1 31",
             "type ConnectionSettingsWindow/NominalTSeg2 8", "type ConnectionSettingsWindow/DataTSeg1 x");
         Assert.Equal("1000.00 kbps", Find<TMP_Text>("ConnectionSettingsWindow/NominalBitRate").text);
         Assert.Equal("80.00 %", Find<TMP_Text>("ConnectionSettingsWindow/NominalSamplePoint").text);
         Assert.Equal("14", Find<TMP_InputField>("ConnectionSettingsWindow/DataTSeg1").text);
 
-        Commands_("type ConnectionSettingsWindow/PresetName Fast", "click ConnectionSettingsWindow/Apply");
+        Enter("type ConnectionSettingsWindow/PresetName Fast", "click ConnectionSettingsWindow/Apply");
         RunUntil(() => CANManager.instance.currentSettings.name == "Fast");
         Assert.Equal(new[] { "Default", "Fast" }, SettingsManager.instance.connectionSettingsData.canfdSettings.Select(p => p.name));
         Assert.Equal("f_clock=40000000,nom_brp=1,nom_tseg1=31,nom_tseg2=8,nom_sjw=1,data_brp=1,data_tseg1=14,data_tseg2=5,data_sjw=1",
             CANManager.instance.currentSettings.ToFDString());
 
-        Commands_("type ConnectionSettingsWindow/NominalSJW 2", "click ConnectionSettingsWindow/Edit");
+        Enter("type ConnectionSettingsWindow/NominalSJW 2", "click ConnectionSettingsWindow/Edit");
         Assert.Equal(2u, SettingsManager.instance.connectionSettingsData.canfdSettings[1].nom_sjw);
         Click("ConnectionSettingsWindow/Delete");
         Assert.Equal("Default", SettingsManager.instance.connectionSettingsData.canfdSettings.Single().name);
