@@ -85,6 +85,9 @@ public abstract class CANDriverBase : ICANDriver
         // isPaused is set before waiting so the loop does not start another read. This must not be
         // called from the receive thread, which would spin forever on its own isReading.
         isPaused = true;
+        // Full fence: the loop raises isReading before it checks isPaused, and this reads
+        // isReading only after isPaused is visible, so one of the two always sees the other.
+        Thread.MemoryBarrier();
         // 수신 스레드가 DLL 호출을 마칠 때까지 대기
         while (isReading)
         {
@@ -142,8 +145,12 @@ public abstract class CANDriverBase : ICANDriver
     {
         while (isRunning)
         {
+            // Raised before the pause check, so a Pause that follows the check waits for this read.
+            isReading = true;
+            Thread.MemoryBarrier();
             if (isPaused)
             {
+                isReading = false;
                 Thread.Sleep(1);
                 continue;
             }
@@ -154,7 +161,6 @@ public abstract class CANDriverBase : ICANDriver
 
             try
             {
-                isReading = true;
                 result = TryReadFrameCore(out frame);
             }
             catch (System.Exception exception)

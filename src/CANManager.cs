@@ -952,7 +952,7 @@ public class CANTransmitter
         TPCANMsgFD msg = new TPCANMsgFD
         {
             ID = id,
-            MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD,
+            MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD | TPCANMessageType.PCAN_MESSAGE_FD,
             DLC = CANDlcUtility.LengthToFdDlc(copyLen),
             DATA = new byte[64]
         };

@@ -42,10 +42,11 @@ public class ConnectionSettingsData
 
         CANFDSettings defaultPreset = CANFDSettings.CreateDefault();
         bool hasDefaultPreset = false;
+        int keptDefaultIndex = -1;
 
         // Walks backwards so RemoveAt never shifts an unvisited index. The last default-equal
-        // preset is kept and earlier copies are removed. Example: [D, A, D] with selection 2
-        // becomes [A, D] with selection 1.
+        // preset is kept and earlier copies are removed, and a selected copy moves to the kept
+        // one. Example: [D, A, D] with selection 2 or 0 becomes [A, D] with selection 1.
         for (int i = canfdSettings.Count - 1; i >= 0; i--)
         {
             if (!IsSameAsDefaultPreset(canfdSettings[i], defaultPreset))
@@ -54,13 +55,19 @@ public class ConnectionSettingsData
             if (!hasDefaultPreset)
             {
                 hasDefaultPreset = true;
+                keptDefaultIndex = i;
                 continue;
             }
 
             canfdSettings.RemoveAt(i);
 
+            if (selectedCANFDPresetIndex == i)
+                selectedCANFDPresetIndex = keptDefaultIndex;
+
             if (selectedCANFDPresetIndex > i)
                 selectedCANFDPresetIndex--;
+
+            keptDefaultIndex--;
         }
     }
 

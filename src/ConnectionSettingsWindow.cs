@@ -315,7 +315,7 @@ public class ConnectionSettingsWindow : LayoutWindow
         ConnectionData.selectedCANFDPresetIndex = index;
         ApplyPresetToUi(selectedPreset);
 
-        Debug.LogWarning($"{selectedPreset.name}, {f_clockDropdown.options[selectedPreset.f_clockIndex].text}, {nominalPrescalerDropdown.options[selectedPreset.nom_brpIndex].text}, {dataPrescalerDropdown.options[selectedPreset.data_brpIndex].text} 프리셋이 선택되었습니다.");
+        Debug.LogWarning($"{selectedPreset.name}, {f_clockDropdown.options[f_clockDropdown.value].text}, {nominalPrescalerDropdown.options[nominalPrescalerDropdown.value].text}, {dataPrescalerDropdown.options[dataPrescalerDropdown.value].text} 프리셋이 선택되었습니다.");
     }
 
     /// <summary>

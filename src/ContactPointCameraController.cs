@@ -44,6 +44,7 @@ public class ContactPointCameraController : MonoBehaviour
     {
         RenderCameraIDManager.instance?.Unregister(myCamera);
         isDragging = false;
+        isRollDragging = false;
     }
 
     void Update()
@@ -103,7 +104,8 @@ public class ContactPointCameraController : MonoBehaviour
     void RollCamera()
     {
         float rollAmount = Input.GetAxis("Mouse X") * rotateSpeed;
-        pivot.Rotate(Vector3.up, rollAmount, Space.Self);
+        // The camera looks along the pivot's local Z, so turning around it rolls the view.
+        pivot.Rotate(Vector3.forward, rollAmount, Space.Self);
     }
 
     void ProcessZoom()

@@ -397,11 +397,11 @@ public class ContactPointManager : Singleton<ContactPointManager>
     }
 
     /// <summary>
-    /// Throws KeyNotFoundException when targetId has no triangle list.
+    /// A targetId with no triangle list gets an empty array.
     /// </summary>
     private Vector3?[] CreateEmptyContactPointArray(uint targetId)
     {
-        return new Vector3?[triangles[targetId].Count];
+        return new Vector3?[triangles.TryGetValue(targetId, out List<Triangle> assignedTriangles) ? assignedTriangles.Count : 0];
     }
 
     private bool TryCalculateWeightedContactPoint(
@@ -551,6 +551,9 @@ public class ContactPointManager : Singleton<ContactPointManager>
         {
             if (marker != null)
             {
+                // The material copies made at spawn belong to the marker and go with it.
+                foreach (Renderer renderer in marker.GetComponentsInChildren<Renderer>(true))
+                    Destroy(renderer.material);
                 Destroy(marker);
             }
         }

@@ -41,11 +41,11 @@ public class HeatmapSensorManager : MonoBehaviour
         // sensors가 비어 있으면 자동 보완
         if (sensors == null || sensors.Length == 0)
         {
-            // Includes inactive children; sorting by name puts Sensor_10 before Sensor_2, so
-            // indices follow string order, not numeric order.
+            // Includes inactive children; shorter names first, so Sensor_2 comes before Sensor_10
+            // and indices follow the sensor numbers.
             sensors = GetComponentsInChildren<Transform>(true)
                 .Where(t => t != transform && t.name.StartsWith("Sensor_"))
-                .OrderBy(t => t.name) // 혹시 모를 순서 보장
+                .OrderBy(t => t.name.Length).ThenBy(t => t.name) // 혹시 모를 순서 보장
                 .ToArray();
         }
 
@@ -101,6 +101,11 @@ public class HeatmapSensorManager : MonoBehaviour
         {
             instances.Remove(targetId);
         }
+
+        // The material copies made at registration belong to this board.
+        foreach (Renderer renderer in heatmapRenderers ?? new Renderer[0])
+            if (renderer != null) Destroy(renderer.material);
+        if (baseModelRenderer != null) Destroy(baseModelRenderer.material);
     }
 
     private void Start()

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Driver for the IXXAT adapter. Init opens the device, control and channel in that order, and
-/// ShutdownDriver clears the stored handles.
+/// ShutdownDriver closes and clears the stored handles.
 /// </summary>
 public class IxxatDriver : CANDriverBase
 {
@@ -14,8 +14,8 @@ public class IxxatDriver : CANDriverBase
     public override bool SupportsFdMode => false;
 
     /// <summary>
-    /// Any failure or exception leaves all three handles zero, so Send and TryReadFrameCore treat
-    /// the driver as uninitialized.
+    /// Any failure or exception closes what was opened and leaves all three handles zero, so Send
+    /// and TryReadFrameCore treat the driver as uninitialized.
     /// </summary>
     protected override bool InitializeDriver(bool useFdMode)
     {
@@ -86,7 +86,10 @@ public class IxxatDriver : CANDriverBase
             return false;
         }
 
-        if (!EnsureSuccess(IxxatNative.vciEnumDeviceNext(enumHandle, ref deviceInfo), "Device Enum Next")
+        int nextResult = IxxatNative.vciEnumDeviceNext(enumHandle, ref deviceInfo);
+        IxxatNative.vciEnumDeviceClose(enumHandle);
+
+        if (!EnsureSuccess(nextResult, "Device Enum Next")
             || !deviceInfo.IsValid)
         {
             Debug.LogError("디바이스 없음");
@@ -112,9 +115,9 @@ public class IxxatDriver : CANDriverBase
         if (!EnsureSuccess(
             IxxatNative.canControlInitialize(
                 controlHandle,
+                IxxatNative.DefaultCanMode,
                 IxxatNative.OneMbpsBtr0,
-                IxxatNative.OneMbpsBtr1,
-                IxxatNative.DefaultCanMode),
+                IxxatNative.OneMbpsBtr1),
             "CAN Control Initialize"))
         {
             return false;
@@ -136,8 +139,8 @@ public class IxxatDriver : CANDriverBase
             IxxatNative.canChannelInitialize(
                 channelHandle,
                 IxxatNative.DefaultQueueSize,
-                IxxatNative.DefaultQueueSize,
                 IxxatNative.DefaultQueueThreshold,
+                IxxatNative.DefaultQueueSize,
                 IxxatNative.DefaultQueueThreshold),
             "Channel Initialize"))
         {
@@ -188,7 +191,11 @@ public class IxxatDriver : CANDriverBase
         }
 
         CANMSG msg = CANMSG.Create(id, dlc, data);
-        IxxatNative.canChannelSendMessage(channelHandle, IxxatNative.DefaultTimeoutMilliseconds, ref msg);
+        int sendStatus = IxxatNative.canChannelSendMessage(channelHandle, IxxatNative.DefaultTimeoutMilliseconds, ref msg);
+        if (!IxxatNative.IsSuccess(sendStatus))
+        {
+            Debug.LogWarning($"IXXAT 전송 실패: 0x{id:X3}, {sendStatus}");
+        }
     }
 
     protected override ReadLoopResult TryReadFrameCore(out CANFrame frame)
@@ -229,6 +236,11 @@ public class IxxatDriver : CANDriverBase
 
     private void ResetHandles()
     {
+        // Closed in reverse order of opening; a handle that was never opened is still zero.
+        if (channelHandle != IntPtr.Zero) IxxatNative.canChannelClose(channelHandle);
+        if (controlHandle != IntPtr.Zero) IxxatNative.canControlClose(controlHandle);
+        if (deviceHandle != IntPtr.Zero) IxxatNative.vciDeviceClose(deviceHandle);
+
         channelHandle = IntPtr.Zero;
         controlHandle = IntPtr.Zero;
         deviceHandle = IntPtr.Zero;

@@ -2,9 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Pack = 1 lays out the three 16-byte GUIDs back to back with no padding, 48 bytes in all.
+/// Pack = 1 lays out the three 16-byte GUIDs back to back with no padding. Size is the whole
+/// 304-byte record the library fills in, so enumeration never writes past this struct.
 /// </summary>
-[StructLayout(LayoutKind.Sequential, Pack = 1)]
+[StructLayout(LayoutKind.Sequential, Pack = 1, Size = 304)]
 public struct VCIDEVICEINFO
 {
     public Guid VciObjectId;
@@ -49,7 +50,7 @@ public static class IxxatNative
     public const ushort DefaultQueueThreshold = 1;
     public const byte OneMbpsBtr0 = 0x00;
     public const byte OneMbpsBtr1 = 0x14;
-    public const int DefaultCanMode = 0;
+    public const int DefaultCanMode = 1; // standard (11-bit ID) operating mode
 
     [DllImport(LibraryName)]
     public static extern int vciInitialize();
@@ -61,13 +62,22 @@ public static class IxxatNative
     public static extern int vciEnumDeviceNext(IntPtr handle, ref VCIDEVICEINFO info);
 
     [DllImport(LibraryName)]
+    public static extern int vciEnumDeviceClose(IntPtr handle);
+
+    [DllImport(LibraryName)]
     public static extern int vciDeviceOpen(ref Guid id, out IntPtr deviceHandle);
+
+    [DllImport(LibraryName)]
+    public static extern int vciDeviceClose(IntPtr deviceHandle);
 
     [DllImport(LibraryName)]
     public static extern int canControlOpen(IntPtr deviceHandle, int channel, out IntPtr controlHandle);
 
     [DllImport(LibraryName)]
-    public static extern int canControlInitialize(IntPtr controlHandle, byte btr0, byte btr1, int mode);
+    public static extern int canControlInitialize(IntPtr controlHandle, int mode, byte btr0, byte btr1);
+
+    [DllImport(LibraryName)]
+    public static extern int canControlClose(IntPtr controlHandle);
 
     [DllImport(LibraryName)]
     public static extern int canControlStart(IntPtr controlHandle, bool start);
@@ -83,9 +93,12 @@ public static class IxxatNative
     public static extern int canChannelInitialize(
         IntPtr channelHandle,
         ushort rxSize,
-        ushort txSize,
         ushort rxThreshold,
+        ushort txSize,
         ushort txThreshold);
+
+    [DllImport(LibraryName)]
+    public static extern int canChannelClose(IntPtr channelHandle);
 
     [DllImport(LibraryName)]
     public static extern int canChannelActivate(IntPtr channelHandle, bool enable);

@@ -57,6 +57,7 @@ public class ModelCameraController : MonoBehaviour
     {
         RenderCameraIDManager.instance?.Unregister(myCamera);
         isDragging = false;
+        isRollDragging = false;
     }
 
     /// <summary>
@@ -133,7 +134,8 @@ public class ModelCameraController : MonoBehaviour
     {
         float mouseX = Input.GetAxis("Mouse X") * rotateSpeed;
         
-        pivot.Rotate(Vector3.up, mouseX, Space.Self);
+        // The camera looks along the pivot's local Z, so turning around it rolls the view.
+        pivot.Rotate(Vector3.forward, mouseX, Space.Self);
     }
 
     void HandleZoomInput()

@@ -95,7 +95,7 @@ public class PCANDriver : CANDriverBase
         TPCANMsgFD msg = new TPCANMsgFD
         {
             ID = id,
-            MSGTYPE = ClassicFlags.PCAN_MESSAGE_STANDARD,
+            MSGTYPE = ClassicFlags.PCAN_MESSAGE_STANDARD | ClassicFlags.PCAN_MESSAGE_FD,
             DLC = CANDlcUtility.LengthToFdDlc(payloadLength),
             DATA = new byte[64]
         };

@@ -34,7 +34,7 @@ public class TransmissionPresetData
 
         if (data == null)
         {
-            data = Array.Empty<byte>();
+            data = new byte[normalizedDlc];
             return;
         }
 

@@ -112,7 +112,8 @@ public class UIGraph : MaskableGraphic
 
         if (showTemperature && manager.temperatureHistory != null && manager.temperatureHistory.Count >= 2)
         {
-            int pointCount = manager.temperatureHistory.Count;
+            // Clamped like the sensor lines, so the temperature line never runs past the right edge.
+            int pointCount = Mathf.Min(manager.temperatureHistory.Count, historyCount);
             Color tempColor = Color.red;
 
             for (int i = 0; i < pointCount - 1; i++)

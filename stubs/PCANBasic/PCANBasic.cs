@@ -33,9 +33,11 @@ namespace Peak.Can.Basic
         PCAN_ERROR_ILLPARAMVAL = 1 << 10
     }
 
+    [Flags]
     public enum TPCANMessageType : byte
     {
-        PCAN_MESSAGE_STANDARD = 0
+        PCAN_MESSAGE_STANDARD = 0,
+        PCAN_MESSAGE_FD = 1 << 2
     }
 
     public enum TPCANBaudrate : ushort
@@ -160,8 +162,10 @@ namespace Peak.Can.Basic
         public static TPCANStatus Write(TPCANHandle channel, ref TPCANMsg message) =>
             Transmit(message.ID, message.DATA, Math.Min((int)message.LEN, 8));
 
+        /// <summary>Without the FD flag the frame goes out as classic CAN, where DLC codes above 8 carry 8 bytes.</summary>
         public static TPCANStatus WriteFD(TPCANHandle channel, ref TPCANMsgFD message) =>
-            Transmit(message.ID, message.DATA, message.DLC < FdLengths.Length ? FdLengths[message.DLC] : 64);
+            Transmit(message.ID, message.DATA, (message.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_FD) == 0
+                ? Math.Min((int)message.DLC, 8) : message.DLC < FdLengths.Length ? FdLengths[message.DLC] : 64);
 
         private static TPCANStatus Transmit(uint id, byte[] data, int length)
         {

@@ -1,8 +1,9 @@
 /*
  * Stand-in for the IXXAT VCI library (vcinpl.dll) and one IXXAT adapter, for running Program's IxxatDriver
  * outside Windows. It exports the functions src/IxxatNative.cs imports, with the same struct layouts:
- * one device with a non-empty object id, a controller and a channel that open, and a bus that loops every
- * sent message back to the channel's receive queue. An empty queue answers a non-zero (timeout) status.
+ * one device with a non-empty object id, a controller that runs in standard (11-bit) mode, a channel that one
+ * exclusive holder has open until it is closed, and a bus that loops every sent message back to the channel's
+ * receive queue. An empty queue answers a non-zero (timeout) status.
  * Built with gcc into a shared library named vcinpl.dll beside the test assemblies.
  */
 #include <stdint.h>
@@ -13,6 +14,8 @@
 #define VCI_E_FAIL 1
 #define VCI_E_TIMEOUT 2
 #define VCI_E_NO_MORE_ITEMS 3
+#define VCI_E_ACCESSDENIED 4
+#define OPMODE_STANDARD 0x01
 #define QUEUE_SIZE 1024
 
 typedef struct { uint8_t bytes[16]; } vci_guid;
@@ -21,7 +24,8 @@ typedef struct {
     vci_guid vci_object_id;
     vci_guid device_class;
     vci_guid unique_hardware_id;
-} VCIDEVICEINFO; /* 48 bytes */
+    uint8_t rest[256];
+} VCIDEVICEINFO; /* 304 bytes */
 
 typedef struct {
     uint32_t time;
@@ -32,7 +36,7 @@ typedef struct {
 
 static const vci_guid device_id = { { 0x49, 0x58, 0x58, 0x41, 0x54, 0x2d, 0x53, 0x54, 0x41, 0x4e, 0x44, 0x2d, 0x49, 0x4e, 0x00, 0x01 } };
 static int enum_position, device, control, channel;
-static int control_started, channel_active;
+static int control_started, channel_active, channel_held;
 static CANMSG queue[QUEUE_SIZE];
 static int queue_head, queue_count;
 static uint32_t clock_ticks;
@@ -46,6 +50,8 @@ int vciEnumDeviceOpen(void **handle)
     *handle = &enum_position;
     return VCI_OK;
 }
+
+int vciEnumDeviceClose(void *handle) { return handle == &enum_position ? VCI_OK : VCI_E_FAIL; }
 
 int vciEnumDeviceNext(void *handle, VCIDEVICEINFO *info)
 {
@@ -65,6 +71,8 @@ int vciDeviceOpen(const vci_guid *id, void **device_handle)
     return VCI_OK;
 }
 
+int vciDeviceClose(void *device_handle) { return device_handle == &device ? VCI_OK : VCI_E_FAIL; }
+
 int canControlOpen(void *device_handle, int channel_index, void **control_handle)
 {
     if (device_handle != &device || channel_index != 0) return VCI_E_FAIL;
@@ -72,9 +80,16 @@ int canControlOpen(void *device_handle, int channel_index, void **control_handle
     return VCI_OK;
 }
 
-int canControlInitialize(void *control_handle, uint8_t btr0, uint8_t btr1, int mode)
+int canControlInitialize(void *control_handle, int mode, uint8_t btr0, uint8_t btr1)
 {
-    return control_handle == &control ? VCI_OK : VCI_E_FAIL;
+    return control_handle == &control && (mode & OPMODE_STANDARD) ? VCI_OK : VCI_E_FAIL;
+}
+
+int canControlClose(void *control_handle)
+{
+    if (control_handle != &control) return VCI_E_FAIL;
+    control_started = 0;
+    return VCI_OK;
 }
 
 int canControlStart(void *control_handle, int start)
@@ -87,11 +102,20 @@ int canControlStart(void *control_handle, int start)
 int canChannelOpen(void *device_handle, int channel_index, int exclusive, void **channel_handle)
 {
     if (device_handle != &device || channel_index != 0) return VCI_E_FAIL;
+    if (channel_held) return VCI_E_ACCESSDENIED;
+    channel_held = exclusive;
     *channel_handle = &channel;
     return VCI_OK;
 }
 
-int canChannelInitialize(void *channel_handle, uint16_t rx_size, uint16_t tx_size, uint16_t rx_threshold, uint16_t tx_threshold)
+int canChannelClose(void *channel_handle)
+{
+    if (channel_handle != &channel) return VCI_E_FAIL;
+    channel_held = channel_active = 0;
+    return VCI_OK;
+}
+
+int canChannelInitialize(void *channel_handle, uint16_t rx_size, uint16_t rx_threshold, uint16_t tx_size, uint16_t tx_threshold)
 {
     if (channel_handle != &channel) return VCI_E_FAIL;
     pthread_mutex_lock(&queue_lock);

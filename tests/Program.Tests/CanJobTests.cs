@@ -31,6 +31,9 @@ public class CanJobTests : TestScene
         }, TxLines());
         Assert.Equal(6, SpyText.Split("SendCommand: ID=0x32").Length - 1);
         Assert.Contains("SendCommand: ID=0x324, DLC=4, Data=70-03-03-02", SpyText);
+
+        CANManager.instance.SendCommand(0x123, 12, Enumerable.Range(1, 12).Select(b => (byte)b).ToArray());
+        Assert.Equal("123 12 01 02 03 04 05 06 07 08 09 0A 0B 0C", TxLines().Last());
     }
 
     [Fact]
@@ -186,6 +189,11 @@ public class CanJobTests : TestScene
         Assert.True(settings.TryGetSelectedPreset(out CANFDSettings corrected, out _));
         Assert.Equal((1u, 2u, 2u, 1u, 1u, 80000000u), (corrected.nom_tseg1, corrected.nom_tseg2, corrected.nom_sjw,
             corrected.data_tseg2, corrected.data_sjw, corrected.f_clock));
+        // A selected default copy that is pruned hands the selection to the copy that is kept.
+        var copies = new ConnectionSettingsData { selectedCANFDPresetIndex = 0 };
+        copies.canfdSettings.AddRange(new[] { CANFDSettings.CreateDefault(), new CANFDSettings { name = "A" }, CANFDSettings.CreateDefault() });
+        Assert.True(copies.TryGetSelectedPreset(out CANFDSettings kept, out _));
+        Assert.Equal("Default", kept.name);
         RunUntil(() => can.CurrentMode.Count == 4 && TxLines().Length >= 6);
         can.SetCANMode(CANMode.TwoByteTwoID, WindowMode.Index);
         can.SetCANMode(CANMode.None, WindowMode.Index);

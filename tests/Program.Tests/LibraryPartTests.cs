@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -34,6 +35,18 @@ public class LibraryPartTests : TestScene
         Assert.Equal(new byte[] { 1, 2, 3 }, frame.Data);
         driver.Shutdown();
         Assert.False(driver.IsRunning);
+
+        // Shutdown releases the exclusive channel, so the adapter opens again; a send that the
+        // full transmit queue refuses is reported.
+        var warnings = new List<string>();
+        Application.LogCallback log = (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
+        Application.logMessageReceivedThreaded += log;
+        var again = new IxxatDriver();
+        Assert.True(again.Initialize(false));
+        for (int i = 0; i <= 1024; i++) again.Send(0x124, 1, new byte[] { 1 });
+        again.Shutdown();
+        Application.logMessageReceivedThreaded -= log;
+        Assert.Equal(new[] { "IXXAT 전송 실패: 0x124, 1" }, warnings);
     }
 
     [Fact]
@@ -74,6 +87,7 @@ public class LibraryPartTests : TestScene
 
         for (int i = 0; i < 36; i++)
             Assert.Equal(Mathf.Sin(Time.time + i * 0.3f) * 0.5f + 0.5f, heatmap.sensorValues[i], 4);
+        Assert.Equal(Enumerable.Range(1, 36).Select(i => $"Sensor_{i}"), heatmap.sensors.Select(s => s.name));
     }
 
     [Fact]

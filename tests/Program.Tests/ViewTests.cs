@@ -26,6 +26,8 @@ public class ViewTests : TestScene
     public void ContactPointsAreListedLoggedAndMarked()
     {
         PressProtoTypeSensors();
+        // A board in the scene with no ID preset, and so no triangles, leaves the others' points alone.
+        new GameObject("Board").AddComponent<HeatmapSensorManager>().Initialize(0x250);
         StartProgram();
         OpenWindow("ContactPoint", "ContactPointList");
         Click("ContactPointListWindow/StartLog");
@@ -42,6 +44,9 @@ public class ViewTests : TestScene
         RunUntil(() => Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None).Length == 2, 1);
         Assert.All(Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None),
             marker => Assert.Equal(LayerMask.NameToLayer("Contact Point Ptype"), marker.gameObject.layer));
+        Material markerMaterial = Object.FindObjectsByType<Billboard>(FindObjectsSortMode.None)[0].GetComponent<Renderer>().material;
+        Run(21);
+        Assert.True(markerMaterial == null);
 
         Transform pivot = Named("ContactPointWindowPivot");
         Transform camera = Named("ContactPointWindowCamera");
@@ -49,6 +54,16 @@ public class ViewTests : TestScene
         Enter("mouse 480 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
         Assert.NotEqual(before, pivot.rotation);
         Assert.Equal(-27.5f, camera.localPosition.z, 3);
+        AssertRightDragRolls(pivot, "mouse 480 250");
+    }
+
+    /// <summary>A right-button drag turns the view around the camera's line of sight.</summary>
+    private void AssertRightDragRolls(Transform pivot, string mouse)
+    {
+        Vector3 forward = pivot.rotation * Vector3.forward, up = pivot.rotation * Vector3.up;
+        Enter(mouse, "press 1", "move 20 0", "release 1");
+        Assert.True((forward - pivot.rotation * Vector3.forward).magnitude < 1e-4f);
+        Assert.True((up - pivot.rotation * Vector3.up).magnitude > 0.1f);
     }
 
     [Fact]
@@ -75,6 +90,7 @@ public class ViewTests : TestScene
         Enter("mouse 50 250", "press 0", "move 20 5", "release 0", "scroll 0.5");
         Assert.NotEqual(before, pivot.rotation);
         Assert.Equal(-27.5f, Named("ModelWindowCamera").localPosition.z, 3);
+        AssertRightDragRolls(pivot, "mouse 50 250");
 
         Camera axis = Named("ModelWindowAxisCamera").GetComponent<Camera>();
         Assert.False(axis.enabled);
