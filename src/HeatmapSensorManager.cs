@@ -102,10 +102,13 @@ public class HeatmapSensorManager : MonoBehaviour
             instances.Remove(targetId);
         }
 
-        // The material copies made at registration belong to this board.
-        foreach (Renderer renderer in heatmapRenderers ?? new Renderer[0])
-            if (renderer != null) Destroy(renderer.material);
-        if (baseModelRenderer != null) Destroy(baseModelRenderer.material);
+        // The material copies made at registration belong to this board; a rejected duplicate made none.
+        if (heatmapRenderers != null)
+        {
+            foreach (Renderer renderer in heatmapRenderers)
+                if (renderer != null) Destroy(renderer.material);
+            if (baseModelRenderer != null) Destroy(baseModelRenderer.material);
+        }
     }
 
     private void Start()

@@ -163,9 +163,12 @@ namespace Peak.Can.Basic
             Transmit(message.ID, message.DATA, Math.Min((int)message.LEN, 8));
 
         /// <summary>Without the FD flag the frame goes out as classic CAN, where DLC codes above 8 carry 8 bytes.</summary>
-        public static TPCANStatus WriteFD(TPCANHandle channel, ref TPCANMsgFD message) =>
-            Transmit(message.ID, message.DATA, (message.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_FD) == 0
-                ? Math.Min((int)message.DLC, 8) : message.DLC < FdLengths.Length ? FdLengths[message.DLC] : 64);
+        public static TPCANStatus WriteFD(TPCANHandle channel, ref TPCANMsgFD message)
+        {
+            int length = message.DLC < FdLengths.Length ? FdLengths[message.DLC] : 64;
+            bool fd = (message.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_FD) != 0;
+            return Transmit(message.ID, message.DATA, fd ? length : Math.Min(length, 8));
+        }
 
         private static TPCANStatus Transmit(uint id, byte[] data, int length)
         {

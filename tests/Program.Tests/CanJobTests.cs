@@ -13,13 +13,6 @@ public class CanJobTests : TestScene
         Enumerable.Range(0, count).ToList().ForEach(_ =>
             AppendFrames((0x1, U16(new[] { first, 1000, 1000, 1000 })), (0x2, U16(new[] { 1000, 1000, 1000 }, (byte)temperature, 0))));
 
-    private List<string> Warnings()
-    {
-        var warnings = new List<string>();
-        Application.logMessageReceivedThreaded += (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
-        return warnings;
-    }
-
     [Fact]
     public void ConnectingSendsTheStartUpSequenceAsFdFrames()
     {
@@ -48,7 +41,7 @@ public class CanJobTests : TestScene
             { ""name"": ""can20"", ""mode"": 4, ""windowMode"": 1, ""id"": 3, ""dlc"": 1, ""data"": ""Aw=="", ""canDelete"": true },
             { ""name"": ""twoid"", ""mode"": 2, ""windowMode"": 1, ""id"": 4, ""dlc"": 1, ""data"": ""BA=="", ""canDelete"": true } ] } }");
         StartProgram();
-        List<string> warnings = Warnings();
+        List<string> warnings = Logged(LogType.Warning);
         HeatmapSensorManager index = HeatmapSensorManager.instances[0x240];
         Enter("click New", "click CategoryPopup/Transmission");
 
@@ -170,8 +163,7 @@ public class CanJobTests : TestScene
             new[] { -1, 8, 12, 13, 16, 32, 48, 64, 70 }.Select(CANDlcUtility.LengthToFdDlc));
         Assert.Equal(new[] { 12, 16, 48, 64, 0 }, new byte[] { 9, 10, 14, 15, 16 }.Select(CANDlcUtility.FdDlcToLength));
 
-        List<string> logs = new List<string>();
-        Application.logMessageReceivedThreaded += (message, _, _) => logs.Add(message);
+        List<string> logs = Logged();
         var can = new GameObject("CANManager").AddComponent<CANManager>();
         var changes = new List<(WindowMode, CANMode)>();
         CANManager.OnCANModeChanged += (window, mode) => changes.Add((window, mode));

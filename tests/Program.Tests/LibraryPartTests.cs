@@ -38,26 +38,20 @@ public class LibraryPartTests : TestScene
 
         // Shutdown releases the exclusive channel, so the adapter opens again; a send that the
         // full transmit queue refuses is reported.
-        var warnings = new List<string>();
-        Application.LogCallback log = (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
-        Application.logMessageReceivedThreaded += log;
+        List<string> warnings = Logged(LogType.Warning);
         var again = new IxxatDriver();
         Assert.True(again.Initialize(false));
         for (int i = 0; i <= 1024; i++) again.Send(0x124, 1, new byte[] { 1 });
         again.Shutdown();
-        Application.logMessageReceivedThreaded -= log;
         Assert.Equal(new[] { "IXXAT 전송 실패: 0x124, 1" }, warnings);
     }
 
     [Fact]
     public void IxxatDriverSendBeforeInitializeWarnsAndSendsNothing()
     {
-        var warnings = new List<string>();
-        Application.LogCallback log = (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
-        Application.logMessageReceivedThreaded += log;
+        List<string> warnings = Logged(LogType.Warning);
         var early = new IxxatDriver();
         early.Send(0x321, 2, new byte[] { 9, 9 });
-        Application.logMessageReceivedThreaded -= log;
 
         var driver = new IxxatDriver();
         Assert.True(driver.Initialize(false));

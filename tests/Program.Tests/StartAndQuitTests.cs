@@ -49,8 +49,7 @@ public class StartAndQuitTests : TestScene
     {
         Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
         File.WriteAllText(SaveFile, "{ broken");
-        var errors = new List<string>();
-        Application.logMessageReceivedThreaded += (message, _, type) => { if (type == LogType.Error) errors.Add(message); };
+        List<string> errors = Logged(LogType.Error);
 
         StartProgram();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -11,6 +12,7 @@ public abstract class TestScene : IDisposable
 {
     protected readonly string Folder = Directory.CreateTempSubdirectory("program-test-").FullName;
     private readonly string previousDirectory = Environment.CurrentDirectory;
+    private readonly List<Application.LogCallback> logHandlers = new List<Application.LogCallback>();
     protected string RxFile => Path.Combine(Folder, "rx.txt");
     protected string TxFile => Path.Combine(Folder, "tx.txt");
     protected string SaveFile => Path.Combine(Folder, "data", "save.json");
@@ -38,6 +40,16 @@ public abstract class TestScene : IDisposable
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!condition() && clock.Elapsed.TotalSeconds < seconds) EngineLoop.RunFrames(1);
         Assert.True(condition(), "condition not reached");
+    }
+
+    /// <summary>The messages logged from here to the end of the test, of one type or of any.</summary>
+    protected List<string> Logged(LogType? type = null)
+    {
+        var messages = new List<string>();
+        Application.LogCallback log = (message, _, logType) => { if (type == null || logType == type) messages.Add(message); };
+        Application.logMessageReceivedThreaded += log;
+        logHandlers.Add(log);
+        return messages;
     }
 
     protected string[] TxLines() => File.Exists(TxFile) ? File.ReadAllLines(TxFile) : Array.Empty<string>();
@@ -82,6 +94,7 @@ public abstract class TestScene : IDisposable
     public void Dispose()
     {
         EngineLoop.Reset();
+        logHandlers.ForEach(log => Application.logMessageReceivedThreaded -= log);
         Environment.CurrentDirectory = previousDirectory;
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }
