@@ -38,7 +38,7 @@ public abstract class CANActionButtonBase : MonoBehaviour
 
     private void OnClickButton()
     {
-        CANManager manager = Singleton<CANManager>.instance;
+        CANManager manager = CANManager.instance;
         if (manager == null)
         {
             Debug.LogWarning($"{GetType().Name}: CANManager 인스턴스가 준비되지 않았습니다.");
@@ -53,7 +53,7 @@ public class ZeroSetButton : CANActionButtonBase
 {
     protected override void ExecuteAction()
     {
-        Singleton<CANManager>.instance.ResetCalibration();
+        CANManager.instance.ResetCalibration();
     }
 }
 
@@ -61,7 +61,7 @@ public class SystemBiasButton : CANActionButtonBase
 {
     protected override void ExecuteAction()
     {
-        Singleton<CANManager>.instance.SystemBias();
+        CANManager.instance.SystemBias();
     }
 }
 
@@ -69,6 +69,6 @@ public class RestartButton : CANActionButtonBase
 {
     protected override void ExecuteAction()
     {
-        Singleton<CANManager>.instance.Restart();
+        CANManager.instance.Restart();
     }
 }

@@ -20,7 +20,7 @@ public class CloseWindowButton : MonoBehaviour
 
 	private void Start()
 	{
-		if (!(button == null))
+		if (button != null)
 		{
 			// window is set by the parent LayoutWindow's Awake, which searches its children for
 			// this component, or in the Inspector.

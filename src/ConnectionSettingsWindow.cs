@@ -52,7 +52,7 @@ public class ConnectionSettingsWindow : LayoutWindow
     /// <summary>
     /// Evaluated on each access, so it always reads SettingsManager's current data object.
     /// </summary>
-    private ConnectionSettingsData ConnectionData => Singleton<SettingsManager>.instance.connectionSettingsData;
+    private ConnectionSettingsData ConnectionData => SettingsManager.instance.connectionSettingsData;
 
     protected override void Awake()
     {
@@ -175,7 +175,7 @@ public class ConnectionSettingsWindow : LayoutWindow
     /// </summary>
     public void ResetUI()
     {
-        if(Singleton<SettingsManager>.instance == null)
+        if(SettingsManager.instance == null)
         {
             Debug.LogError("ConnectionSettingsWindow: SettingsManager 인스턴스가 없습니다.", this);
             return;
@@ -183,7 +183,7 @@ public class ConnectionSettingsWindow : LayoutWindow
 
         // Runs before the dropdowns are filled, so the preset list is rebuilt from the data after
         // defaults are ensured.
-        Singleton<SettingsManager>.instance.EnsureDefaults();
+        SettingsManager.instance.EnsureDefaults();
 
         // Options must exist before values are set, because SetDropdownValueWithoutNotify does
         // nothing on an empty dropdown and clamps to the option count.
@@ -400,7 +400,7 @@ public class ConnectionSettingsWindow : LayoutWindow
         if(selectedPreset.name == "Default")
         {
             Debug.LogWarning("Default 프리셋은 수정 불가");
-            Singleton<SpyManager>.instance?.Warn("ConnectionSettingsWindow", "Default 프리셋은 수정할 수 없습니다.");
+            SpyManager.instance?.Warn("ConnectionSettingsWindow", "Default 프리셋은 수정할 수 없습니다.");
             return;
         }
 
@@ -420,7 +420,7 @@ public class ConnectionSettingsWindow : LayoutWindow
         if(selectedPreset.name == "Default")
         {
             Debug.LogWarning("Default 프리셋은 삭제 불가");
-            Singleton<SpyManager>.instance?.Warn("ConnectionSettingsWindow", "Default 프리셋은 삭제할 수 없습니다.");
+            SpyManager.instance?.Warn("ConnectionSettingsWindow", "Default 프리셋은 삭제할 수 없습니다.");
             return;
         }
 
@@ -455,7 +455,7 @@ public class ConnectionSettingsWindow : LayoutWindow
         }
 
         // Must follow the save above, because this applies the preset at selectedCANFDPresetIndex.
-        Singleton<SettingsManager>.instance.ApplySelectedCanPresetToCanManager();
+        SettingsManager.instance.ApplySelectedCanPresetToCanManager();
     }
     #endregion
 

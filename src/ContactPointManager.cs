@@ -439,9 +439,9 @@ public class ContactPointManager : Singleton<ContactPointManager>
             float weight4 = Mathf.Pow(value4, ContactPointPower);
 
             float totalWeight = weight1 + weight2 + weight3 + weight4;
-            float threshold = Singleton<SettingsManager>.instance != null &&
-                              Singleton<SettingsManager>.instance.settingsData != null
-                ? Singleton<SettingsManager>.instance.settingsData.contactPointThreshold
+            float threshold = SettingsManager.instance != null &&
+                              SettingsManager.instance.settingsData != null
+                ? SettingsManager.instance.settingsData.contactPointThreshold
                 : DefaultContactPointThreshold;
             if (totalWeight < threshold)
             {
@@ -469,9 +469,9 @@ public class ContactPointManager : Singleton<ContactPointManager>
         float sensorWeight3 = Mathf.Pow(sensorValue3, ContactPointPower);
 
         float totalSensorWeight = sensorWeight1 + sensorWeight2 + sensorWeight3;
-        float contactPointThreshold = Singleton<SettingsManager>.instance != null &&
-                                      Singleton<SettingsManager>.instance.settingsData != null
-            ? Singleton<SettingsManager>.instance.settingsData.contactPointThreshold
+        float contactPointThreshold = SettingsManager.instance != null &&
+                                      SettingsManager.instance.settingsData != null
+            ? SettingsManager.instance.settingsData.contactPointThreshold
             : DefaultContactPointThreshold;
         if (totalSensorWeight < contactPointThreshold)
         {

@@ -128,7 +128,7 @@ public static class DockSerializer
         }
 
         // Restoring spawns real windows, so WindowFactory must exist before a layout is loaded.
-        WindowFactory factory = Singleton<WindowFactory>.instance;
+        WindowFactory factory = WindowFactory.instance;
         if (factory == null)
         {
             Debug.LogError("DockSerializer: WindowFactory 인스턴스가 아직 준비되지 않았습니다.");

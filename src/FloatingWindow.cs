@@ -9,9 +9,9 @@ public class FloatingWindow : MonoBehaviour
 	/// </summary>
 	public static FloatingWindow Create(LayoutWindow layoutWindow)
 	{
-		GameObject floatingObject = Object.Instantiate(Singleton<WindowFactory>.instance.floatingWindowPrefab);
+		GameObject floatingObject = Object.Instantiate(WindowFactory.instance.floatingWindowPrefab);
 		RectTransform rect = floatingObject.GetComponent<RectTransform>();
-		rect.SetParent(Singleton<ScreenSizeManager>.instance.transform, worldPositionStays: false);
+		rect.SetParent(ScreenSizeManager.instance.transform, worldPositionStays: false);
 		// Size is read before Attach, which resizes the window to this frame.
 		rect.sizeDelta = layoutWindow.GetComponent<RectTransform>().sizeDelta;
 		// With a top-left anchor and pivot, anchoredPosition is the offset of the top-left corner,

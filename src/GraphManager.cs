@@ -36,7 +36,7 @@ public class GraphManager : Singleton<GraphManager>
         base.Awake();
 
         // Only the surviving instance creates a logger.
-        if (Singleton<GraphManager>.instance != this)
+        if (GraphManager.instance != this)
         {
             return;
         }

@@ -39,7 +39,7 @@ public class IDSelectionManager : Singleton<IDSelectionManager>
                 // Listeners and the factory receive the default preset object, while the list
                 // stores a separate new instance.
                 OnPresetAdded?.Invoke(defaultPreset);
-                Singleton<HeatmapSensorManagerFactory>.instance?.Create(defaultPreset);
+                HeatmapSensorManagerFactory.instance?.Create(defaultPreset);
             }
         }
     }
@@ -70,7 +70,7 @@ public class IDSelectionManager : Singleton<IDSelectionManager>
         // Listeners run before the manager is created, so ContactPointManager already has
         // triangles for this id.
         OnPresetAdded?.Invoke(presetData);
-        Singleton<HeatmapSensorManagerFactory>.instance?.Create(presetData);
+        HeatmapSensorManagerFactory.instance?.Create(presetData);
         return true;
     }
 
@@ -93,7 +93,7 @@ public class IDSelectionManager : Singleton<IDSelectionManager>
 
         // Listeners clear their caches before the manager for this id is destroyed.
         OnPresetRemoved?.Invoke(presetData);
-        Singleton<HeatmapSensorManagerFactory>.instance?.DestroyManager(presetData.id);
+        HeatmapSensorManagerFactory.instance?.DestroyManager(presetData.id);
         return true;
     }
 

@@ -182,7 +182,7 @@ public class IxxatDriver : CANDriverBase
             // log=false suppresses only the SpyManager warning; the Unity log still gets it.
             if (log)
             {
-                Singleton<SpyManager>.instance?.Warn(
+                SpyManager.instance?.Warn(
                     nameof(IxxatDriver),
                     "IXXAT 채널이 초기화되기 전에 전송이 요청되었습니다.");
             }

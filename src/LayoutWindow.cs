@@ -68,11 +68,11 @@ public class LayoutWindow : MonoBehaviour, IPointerDownHandler, IEventSystemHand
 
 	public void Close()
 	{
-		if (Singleton<DockRoot>.instance != null)
+		if (DockRoot.instance != null)
 		{
 			// The window leaves the dock and its floating frame before the object itself is
 			// destroyed.
-			Singleton<DockRoot>.instance.TryRemoveDockedWindow(this);
+			DockRoot.instance.TryRemoveDockedWindow(this);
 		}
 		currentFloating?.DestroyWindow();
 		Object.Destroy(base.gameObject);

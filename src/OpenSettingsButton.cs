@@ -50,7 +50,7 @@ public class OpenSettingsButton : MonoBehaviour
         if(SettingsWindow.instance != null)
         {
             Debug.LogWarning("SettingsWindow 인스턴스가 이미 열려 있습니다.");
-            Singleton<SpyManager>.instance?.Warn("OpenSettingsButton", "SettingsWindow가 이미 열려 있습니다.");
+            SpyManager.instance?.Warn("OpenSettingsButton", "SettingsWindow가 이미 열려 있습니다.");
             return;
         }
 
@@ -60,7 +60,7 @@ public class OpenSettingsButton : MonoBehaviour
             return;
         }
 
-        if(Singleton<WindowFactory>.instance == null)
+        if(WindowFactory.instance == null)
         {
             Debug.LogError("OpenSettingsButton: WindowFactory 인스턴스가 없습니다.", this);
             return;
@@ -68,7 +68,7 @@ public class OpenSettingsButton : MonoBehaviour
 
         // GetComponent looks only on the spawned root object, so SettingsWindow must sit on the
         // prefab's root.
-        SettingsWindow settingsWindow = Singleton<WindowFactory>.instance.SpawnPrefab(settingsWindowPrefab).GetComponent<SettingsWindow>();
+        SettingsWindow settingsWindow = WindowFactory.instance.SpawnPrefab(settingsWindowPrefab).GetComponent<SettingsWindow>();
 
         if(settingsWindow == null)
         {

@@ -46,7 +46,7 @@ public class OpenSpyButton : MonoBehaviour
         if (SpyWindow.instance != null)
         {
             Debug.LogWarning($"{nameof(SpyWindow)} 인스턴스가 이미 열려 있습니다.");
-            Singleton<SpyManager>.instance?.Warn("OpenSpyButton", $"{nameof(SpyWindow)}가 이미 열려 있습니다.");
+            SpyManager.instance?.Warn("OpenSpyButton", $"{nameof(SpyWindow)}가 이미 열려 있습니다.");
             return;
         }
 
@@ -56,13 +56,13 @@ public class OpenSpyButton : MonoBehaviour
             return;
         }
 
-        if (Singleton<WindowFactory>.instance == null)
+        if (WindowFactory.instance == null)
         {
             Debug.LogError("OpenSpyButton: WindowFactory 인스턴스 없음");
             return;
         }
 
-        GameObject window = Singleton<WindowFactory>.instance.SpawnPrefab(windowPrefab);
+        GameObject window = WindowFactory.instance.SpawnPrefab(windowPrefab);
         if (window == null)
         {
             Debug.LogError("OpenSpyButton: Spy 창 생성 실패");

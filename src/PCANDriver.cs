@@ -64,7 +64,7 @@ public class PCANDriver : CANDriverBase
 
             if (log)
             {
-                Singleton<SpyManager>.instance?.Warn(
+                SpyManager.instance?.Warn(
                     nameof(PCANDriver),
                     "PCAN 채널이 준비되지 않았습니다.\n전송을 시도하기 전에 연결 설정을 확인하세요.");
             }

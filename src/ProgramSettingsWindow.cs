@@ -34,7 +34,7 @@ public class ProgramSettingsWindow : LayoutWindow
     [SerializeField] private TMP_InputField contactPointThresholdInput;
 
     // SettingsManager가 보유한 공유 설정 데이터.
-    private ProgramSettingsData SettingsData => Singleton<SettingsManager>.instance.settingsData;
+    private ProgramSettingsData SettingsData => SettingsManager.instance.settingsData;
 
     protected override void Awake()
     {
@@ -114,14 +114,14 @@ public class ProgramSettingsWindow : LayoutWindow
     private void SyncUiFromSettings()
     {
         // Without a SettingsManager the controls keep the values set in the scene.
-        if (Singleton<SettingsManager>.instance == null)
+        if (SettingsManager.instance == null)
         {
             Debug.LogError($"{nameof(ProgramSettingsWindow)}: {nameof(SettingsManager)} 인스턴스가 없습니다.", this);
             return;
         }
 
         // This runs before any field is read, so the controls show the values left after it.
-        Singleton<SettingsManager>.instance.EnsureDefaults();
+        SettingsManager.instance.EnsureDefaults();
 
         ApplyFloatSetting(heatBlendSlider, heatBlendInput, SettingsData.heatBlend);
         ApplyFloatSetting(radiusSlider, radiusInput, SettingsData.radius);

@@ -33,9 +33,9 @@ public class IDSelectionPresetData
         uint rangeStart = id;
         uint rangeEnd = id + sensorCount - 1;
         // Without an IDSelectionManager instance, the overlap check is skipped.
-        if (Singleton<IDSelectionManager>.instance != null)
+        if (IDSelectionManager.instance != null)
         {
-            foreach (IDSelectionPresetData existing in Singleton<IDSelectionManager>.instance.saveData.presets)
+            foreach (IDSelectionPresetData existing in IDSelectionManager.instance.saveData.presets)
             {
                 // Itself is skipped by reference, so a preset already in the list can be
                 // revalidated. An equal copy would still count as overlap.

@@ -166,7 +166,7 @@ public static class SensorFrameLayout
     /// </summary>
     private static IReadOnlyList<IDSelectionPresetData> GetActivePresets()
     {
-        List<IDSelectionPresetData> saved = Singleton<IDSelectionManager>.instance?.saveData?.presets;
+        List<IDSelectionPresetData> saved = IDSelectionManager.instance?.saveData?.presets;
         if (saved != null && saved.Count > 0)
         {
             return saved;

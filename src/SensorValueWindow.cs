@@ -18,12 +18,12 @@ public class SensorValueWindow : LayoutWindow
 		// The range covers every sensor of the heatmap picked by targetId, from 0 to count minus
 		// 1.
 		rangeSelector.Initialize(0, sensorCount - 1);
-		Singleton<SensorValueManager>.instance.activeWindows.Add(this);
+		SensorValueManager.instance.activeWindows.Add(this);
 	}
 
 	private void OnDestroy()
 	{
 		// The null-conditional lets removal work whatever order objects are torn down in.
-		Singleton<SensorValueManager>.instance?.activeWindows.Remove(this);
+		SensorValueManager.instance?.activeWindows.Remove(this);
 	}
 }

@@ -81,7 +81,7 @@ public class SettingsWindow : LayoutWindow
         if (ProgramSettingsWindow.instance != null)
         {
             Debug.LogWarning($"{nameof(ProgramSettingsWindow)} 인스턴스가 이미 열려 있습니다.");
-            Singleton<SpyManager>.instance?.Warn("OpenSettingsButton", $"{nameof(ProgramSettingsWindow)}가 이미 열려 있습니다.");
+            SpyManager.instance?.Warn("OpenSettingsButton", $"{nameof(ProgramSettingsWindow)}가 이미 열려 있습니다.");
             return;
         }
 
@@ -93,7 +93,7 @@ public class SettingsWindow : LayoutWindow
         if (ConnectionSettingsWindow.instance != null)
         {
             Debug.LogWarning($"{nameof(ConnectionSettingsWindow)} 인스턴스가 이미 열려 있습니다.");
-            Singleton<SpyManager>.instance?.Warn("OpenSettingsButton", $"{nameof(ConnectionSettingsWindow)}가 이미 열려 있습니다.");
+            SpyManager.instance?.Warn("OpenSettingsButton", $"{nameof(ConnectionSettingsWindow)}가 이미 열려 있습니다.");
             return;
         }
 
@@ -113,13 +113,13 @@ public class SettingsWindow : LayoutWindow
 
         // The factory is checked before anything is spawned, so a missing factory leaves no stray
         // object.
-        if (Singleton<WindowFactory>.instance == null)
+        if (WindowFactory.instance == null)
         {
             Debug.LogError($"{nameof(SettingsWindow)}: {nameof(WindowFactory)} 인스턴스가 없습니다.", this);
             return;
         }
 
-        GameObject window = Singleton<WindowFactory>.instance.SpawnPrefab(windowPrefab);
+        GameObject window = WindowFactory.instance.SpawnPrefab(windowPrefab);
 
         // Without a TWindow component on the spawned object, Initialize is never called.
         if (window.GetComponent<TWindow>() == null)

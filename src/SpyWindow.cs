@@ -101,31 +101,31 @@ public class SpyWindow : LayoutWindow
 
     private void BindManagerEvents()
     {
-        if (Singleton<SpyManager>.instance == null)
+        if (SpyManager.instance == null)
             return;
 
         // 중복 등록 방지: Unbind 후 Bind
-        Singleton<SpyManager>.instance.TextChanged -= Apply;
-        Singleton<SpyManager>.instance.TextChanged += Apply;
+        SpyManager.instance.TextChanged -= Apply;
+        SpyManager.instance.TextChanged += Apply;
     }
 
     private void UnbindManagerEvents()
     {
-        if (Singleton<SpyManager>.instance != null)
-            Singleton<SpyManager>.instance.TextChanged -= Apply;
+        if (SpyManager.instance != null)
+            SpyManager.instance.TextChanged -= Apply;
     }
 
     private void ApplyCurrentText()
     {
-        if (Singleton<SpyManager>.instance != null)
-            Apply(Singleton<SpyManager>.instance.CurrentText);
+        if (SpyManager.instance != null)
+            Apply(SpyManager.instance.CurrentText);
     }
 
     public void OnClickClear()
     {
         // Clearing goes through SpyManager. The window's text changes only when TextChanged calls
         // Apply.
-        Singleton<SpyManager>.instance?.Clear();
+        SpyManager.instance?.Clear();
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ public class TransmissionPreset : MonoBehaviour
 
 	public void SetSelectedVisual(bool isSelected)
 	{
-		if (!(backgroundImage == null))
+		if (backgroundImage != null)
 		{
 			backgroundImage.color = (isSelected ? Color.lightGray : Color.white);
 		}

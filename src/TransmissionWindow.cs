@@ -164,11 +164,11 @@ public class TransmissionWindow : LayoutWindow
 
 	private void BuildPresetButtons()
 	{
-		if (!(Singleton<TransmissionManager>.instance == null))
+		if (TransmissionManager.instance != null)
 		{
 			// Defaults are ensured before the list is read, so a fresh manager still yields
 			// buttons.
-			Singleton<TransmissionManager>.instance.EnsureDefaults();
+			TransmissionManager.instance.EnsureDefaults();
 			ClearPresetButtons();
 			SpawnUserPresetButtons();
 			RefreshPresetLayout();
@@ -179,7 +179,7 @@ public class TransmissionWindow : LayoutWindow
 	{
 		// The manager's selection is dropped along with the views, so it never refers to a
 		// destroyed entry.
-		Singleton<TransmissionManager>.instance?.ClearSelectedPreset();
+		TransmissionManager.instance?.ClearSelectedPreset();
 		selectedPresetView = null;
 		if (presetButtonsContainer == null)
 		{
@@ -193,7 +193,7 @@ public class TransmissionWindow : LayoutWindow
 
 	private void SpawnUserPresetButtons()
 	{
-		foreach (TransmissionPresetData userPreset in Singleton<TransmissionManager>.instance.UserPresets)
+		foreach (TransmissionPresetData userPreset in TransmissionManager.instance.UserPresets)
 		{
 			SpawnPresetButton(userPreset);
 		}
@@ -201,17 +201,17 @@ public class TransmissionWindow : LayoutWindow
 
 	private void OnClickAddPreset()
 	{
-		if (!(Singleton<TransmissionManager>.instance == null))
+		if (TransmissionManager.instance != null)
 		{
 			if (!TryBuildPresetFromInput(out var newPreset, out var failureReason))
 			{
 				Debug.LogError(failureReason);
-				Singleton<SpyManager>.instance?.Warn("TransmissionWindow", failureReason);
+				SpyManager.instance?.Warn("TransmissionWindow", failureReason);
 			}
-			else if (!Singleton<TransmissionManager>.instance.TryAddUserPreset(newPreset, out failureReason))
+			else if (!TransmissionManager.instance.TryAddUserPreset(newPreset, out failureReason))
 			{
 				Debug.LogError(failureReason);
-				Singleton<SpyManager>.instance?.Warn("TransmissionWindow", failureReason);
+				SpyManager.instance?.Warn("TransmissionWindow", failureReason);
 			}
 			else
 			{
@@ -336,17 +336,17 @@ public class TransmissionWindow : LayoutWindow
 
 	private void OnPresetSelectRequested(TransmissionPreset presetView)
 	{
-		if (!(presetView == null))
+		if (presetView != null)
 		{
 			// Clicking the selected entry again deselects it.
 			if (selectedPresetView == presetView)
 			{
 				SetSelectedPresetView(null);
-				Singleton<TransmissionManager>.instance?.ClearSelectedPreset();
+				TransmissionManager.instance?.ClearSelectedPreset();
 				return;
 			}
 			SetSelectedPresetView(presetView);
-			Singleton<TransmissionManager>.instance?.SetSelectedPreset(presetView.Data);
+			TransmissionManager.instance?.SetSelectedPreset(presetView.Data);
 			TransmissionPresetData data = presetView.Data;
 			if (data != null)
 			{
@@ -357,13 +357,13 @@ public class TransmissionWindow : LayoutWindow
 
 	private void OnPresetDeleteRequested(TransmissionPreset presetView)
 	{
-		if (presetView == null || Singleton<TransmissionManager>.instance == null)
+		if (presetView == null || TransmissionManager.instance == null)
 		{
 			return;
 		}
 		// The view is removed only after the manager removes the data, so a failure leaves both
 		// intact.
-		if (!Singleton<TransmissionManager>.instance.RemoveUserPreset(presetView.Data, out var failureReason))
+		if (!TransmissionManager.instance.RemoveUserPreset(presetView.Data, out var failureReason))
 		{
 			Debug.LogError(failureReason);
 			return;
@@ -407,11 +407,11 @@ public class TransmissionWindow : LayoutWindow
 
 	public void OnClickSend()
 	{
-		if (Singleton<TransmissionManager>.instance == null)
+		if (TransmissionManager.instance == null)
 		{
 			Debug.LogError("TransmissionWindow: TransmissionManager 인스턴스 없음");
 		}
-		else if (!Singleton<TransmissionManager>.instance.TryGetSelectedPreset(out var presetData, out var failureReason))
+		else if (!TransmissionManager.instance.TryGetSelectedPreset(out var presetData, out var failureReason))
 		{
 			Debug.LogError(failureReason);
 		}
@@ -424,7 +424,7 @@ public class TransmissionWindow : LayoutWindow
 	private void SendPreset(TransmissionPresetData presetData)
 	{
 		// This does nothing when there is no CANManager or no preset.
-		if (!(Singleton<CANManager>.instance == null) && presetData != null)
+		if (CANManager.instance != null && presetData != null)
 		{
 			StartCoroutine(SendPresetCoroutine(presetData));
 		}
@@ -432,14 +432,14 @@ public class TransmissionWindow : LayoutWindow
 
 	private System.Collections.IEnumerator SendPresetCoroutine(TransmissionPresetData presetData)
 	{
-		Singleton<CANManager>.instance.SendCommand(presetData.id, presetData.dlc, presetData.data, true);
+		CANManager.instance.SendCommand(presetData.id, presetData.dlc, presetData.data, true);
 		// WaitForSeconds resumes on a later frame, so the real gap before the mode switch is at
 		// least one frame.
 		yield return new WaitForSeconds(0.002f);
 		// Presets with mode None only send the frame.
 		if (presetData.mode != CANMode.None)
 		{
-			Singleton<CANManager>.instance.SetCANMode(presetData.mode, presetData.windowMode);
+			CANManager.instance.SetCANMode(presetData.mode, presetData.windowMode);
 		}
 	}
 }
