@@ -9,7 +9,7 @@ public class FloatingWindow : MonoBehaviour
 	/// </summary>
 	public static FloatingWindow Create(LayoutWindow layoutWindow)
 	{
-		GameObject floatingObject = Object.Instantiate(WindowFactory.instance.floatingWindowPrefab);
+		GameObject floatingObject = Instantiate(WindowFactory.instance.floatingWindowPrefab);
 		RectTransform rect = floatingObject.GetComponent<RectTransform>();
 		rect.SetParent(ScreenSizeManager.instance.transform, worldPositionStays: false);
 		// Size is read before Attach, which resizes the window to this frame.
@@ -29,7 +29,7 @@ public class FloatingWindow : MonoBehaviour
 		window = w;
 		RectTransform rect = GetComponent<RectTransform>();
 		RectTransform windowRect = w.GetComponent<RectTransform>();
-		windowRect.SetParent(base.transform, worldPositionStays: false);
+		windowRect.SetParent(transform, worldPositionStays: false);
 		windowRect.anchorMin = new Vector2(0f, 1f);
 		windowRect.anchorMax = new Vector2(0f, 1f);
 		windowRect.pivot = new Vector2(0f, 1f);
@@ -50,7 +50,7 @@ public class FloatingWindow : MonoBehaviour
 			}
 		}
 		// Destroying this object also destroys a window still parented under it.
-		Object.Destroy(base.gameObject);
+		Destroy(gameObject);
 	}
 
 	public void MoveTo(Vector2 anchoredPos)
@@ -64,9 +64,9 @@ public class FloatingWindow : MonoBehaviour
 		float halfHeight = height * 0.5f;
 		// At most half the title bar can leave the parent. With a 1000x600 parent and a 200x30
 		// title, x is in [-100, 900] and y in [-585, 15].
-		float minX = 0f - halfWidth;
+		float minX = -halfWidth;
 		float maxX = parentRect.width - width + halfWidth;
-		float minY = 0f - parentRect.height + height - halfHeight;
+		float minY = -parentRect.height + height - halfHeight;
 		float maxY = halfHeight;
 		anchoredPos.x = Mathf.Clamp(anchoredPos.x, minX, maxX);
 		anchoredPos.y = Mathf.Clamp(anchoredPos.y, minY, maxY);
@@ -80,6 +80,6 @@ public class FloatingWindow : MonoBehaviour
 		float x = parent.rect.width * 0.5f - rect.rect.width * 0.5f;
 		float y = parent.rect.height * 0.5f - rect.rect.height * 0.5f;
 		// A 1000x600 parent with a 300x300 window gives (350, -150).
-		rect.anchoredPosition = new Vector2(x, 0f - y);
+		rect.anchoredPosition = new Vector2(x, -y);
 	}
 }

@@ -412,7 +412,7 @@ public class IDSelectionWindow : LayoutWindow
         {
             // Recomputes the layout now instead of at the next canvas update, so the list size
             // changes in the same frame.
-            UnityEngine.UI.LayoutRebuilder.ForceRebuildLayoutImmediate(rt);
+            LayoutRebuilder.ForceRebuildLayoutImmediate(rt);
         }
     }
 }

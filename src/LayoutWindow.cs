@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public class LayoutWindow : MonoBehaviour, IPointerDownHandler, IEventSystemHandler
+public class LayoutWindow : MonoBehaviour, IPointerDownHandler
 {
 	[Header("Parent UI References")]
 	public string windowName;
@@ -75,6 +75,6 @@ public class LayoutWindow : MonoBehaviour, IPointerDownHandler, IEventSystemHand
 			DockRoot.instance.TryRemoveDockedWindow(this);
 		}
 		currentFloating?.DestroyWindow();
-		Object.Destroy(base.gameObject);
+		Destroy(gameObject);
 	}
 }

@@ -13,14 +13,14 @@ public class ScreenSizeManager : Singleton<ScreenSizeManager>
         // 같은 요청을 반복하면 이미 만들어진 레이아웃을 다시 계산하지 않는다.
         ScreenSize targetSize = NormalizeSize(size);
         // force re-applies the current preset anyway.
-        if (!force && this.currentScreenSize == targetSize)
+        if (!force && currentScreenSize == targetSize)
         {
             return;
         }
 
         // Stored before the resolution lookup, so an unknown preset still becomes current even
         // though nothing is applied.
-        this.currentScreenSize = targetSize;
+        currentScreenSize = targetSize;
         int width;
         int height;
 
@@ -35,7 +35,7 @@ public class ScreenSizeManager : Singleton<ScreenSizeManager>
         // Listeners are told before the new resolution takes effect; the layout catches up a frame
         // later.
         OnScreenSizeChanged?.Invoke(targetSize);
-        StartCoroutine(this.RefreshLayout());
+        StartCoroutine(RefreshLayout());
     }
 
     // 설정이 없으면 시작 화면 크기를 기본값으로 사용한다.

@@ -102,7 +102,7 @@ public class TransmissionPreset : MonoBehaviour
 	{
 		if (backgroundImage != null)
 		{
-			backgroundImage.color = (isSelected ? Color.lightGray : Color.white);
+			backgroundImage.color = isSelected ? Color.lightGray : Color.white;
 		}
 	}
 

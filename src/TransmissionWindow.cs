@@ -79,7 +79,7 @@ public class TransmissionWindow : LayoutWindow
 	{
 		if (instance != null && instance != this)
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			Destroy(gameObject);
 			return false;
 		}
 		instance = this;
@@ -187,7 +187,7 @@ public class TransmissionWindow : LayoutWindow
 		}
 		foreach (Transform item in presetButtonsContainer.transform)
 		{
-			UnityEngine.Object.Destroy(item.gameObject);
+			Destroy(item.gameObject);
 		}
 	}
 
@@ -227,7 +227,7 @@ public class TransmissionWindow : LayoutWindow
 	{
 		newPreset = null;
 		failureReason = string.Empty;
-		string text = ((nameInput != null) ? nameInput.text.Trim() : string.Empty);
+		string text = nameInput != null ? nameInput.text.Trim() : string.Empty;
 		if (string.IsNullOrWhiteSpace(text))
 		{
 			failureReason = "Preset 이름이 비어 있습니다.";
@@ -254,8 +254,8 @@ public class TransmissionWindow : LayoutWindow
 			id = id,
 			dlc = dlc,
 			data = data,
-			mode = ((parseModeDropdown != null && Enum.TryParse<CANMode>(parseModeDropdown.options[parseModeDropdown.value].text.Replace(".", ""), out parsedMode)) ? parsedMode : CANMode.None),
-			windowMode = ((windowModeDropdown != null && Enum.TryParse<WindowMode>(windowModeDropdown.options[windowModeDropdown.value].text, out parsedWindowMode)) ? parsedWindowMode : WindowMode.Index),
+			mode = parseModeDropdown != null && Enum.TryParse<CANMode>(parseModeDropdown.options[parseModeDropdown.value].text.Replace(".", ""), out parsedMode) ? parsedMode : CANMode.None,
+			windowMode = windowModeDropdown != null && Enum.TryParse<WindowMode>(windowModeDropdown.options[windowModeDropdown.value].text, out parsedWindowMode) ? parsedWindowMode : WindowMode.Index,
 			canDelete = true
 		};
 		return true;
@@ -263,7 +263,7 @@ public class TransmissionWindow : LayoutWindow
 
 	private bool TryParseId(out uint id, out string failureReason)
 	{
-		string text = ((idInput != null) ? idInput.text.Trim() : string.Empty);
+		string text = idInput != null ? idInput.text.Trim() : string.Empty;
 		// The ID is always hex, with or without the prefix: "100" and "0x100" both give 256. More
 		// than eight hex digits overflow and fail.
 		if (text.StartsWith("0x") || text.StartsWith("0X"))
@@ -282,7 +282,7 @@ public class TransmissionWindow : LayoutWindow
 	private bool TryParseDlc(out byte dlc, out string failureReason)
 	{
 		// DLC is decimal, 0 to 8. Anything else, including empty input, fails.
-		if (!byte.TryParse((dlcInput != null) ? dlcInput.text.Trim() : string.Empty, out dlc) || dlc > 8)
+		if (!byte.TryParse(dlcInput != null ? dlcInput.text.Trim() : string.Empty, out dlc) || dlc > 8)
 		{
 			failureReason = "DLC 형식이 잘못되었습니다.";
 			return false;
@@ -293,7 +293,7 @@ public class TransmissionWindow : LayoutWindow
 
 	private bool TryParsePayload(byte dlc, out byte[] data, out string failureReason)
 	{
-		string text = ((dataInput != null) ? dataInput.text.Trim() : string.Empty);
+		string text = dataInput != null ? dataInput.text.Trim() : string.Empty;
 		// Spaces are ignored, and then exactly two hex digits per byte are required: "01 A2 FF"
 		// with DLC 3 gives {0x01, 0xA2, 0xFF}. DLC 0 needs empty data.
 		text = text.Replace(" ", "");
@@ -330,7 +330,7 @@ public class TransmissionWindow : LayoutWindow
 			Debug.LogError("TransmissionWindow: 프리셋 컨테이너 또는 프리팹 참조 없음");
 			return;
 		}
-		TransmissionPreset transmissionPreset = UnityEngine.Object.Instantiate(presetButtonPrefab, presetButtonsContainer.transform);
+		TransmissionPreset transmissionPreset = Instantiate(presetButtonPrefab, presetButtonsContainer.transform);
 		transmissionPreset.Initialize(presetData, OnPresetSelectRequested, OnPresetDeleteRequested);
 	}
 
@@ -375,7 +375,7 @@ public class TransmissionWindow : LayoutWindow
 		// Destroy waits until the end of the frame. Detaching first keeps the entry out of the
 		// immediate layout rebuild below.
 		presetView.transform.SetParent(null);
-		UnityEngine.Object.Destroy(presetView.gameObject);
+		Destroy(presetView.gameObject);
 		RefreshPresetLayout();
 	}
 

@@ -34,7 +34,7 @@ public class WindowFactory : Singleton<WindowFactory>
 
         if (!TryAttachFloatingWindow(window))
         {
-            UnityEngine.Object.Destroy(instance);
+            Destroy(instance);
             return null;
         }
 
@@ -63,7 +63,7 @@ public class WindowFactory : Singleton<WindowFactory>
 
         if (!TryAttachFloatingWindow(window))
         {
-            UnityEngine.Object.Destroy(window.gameObject);
+            Destroy(window.gameObject);
             return null;
         }
 
@@ -115,13 +115,13 @@ public class WindowFactory : Singleton<WindowFactory>
             return null;
         }
 
-        instance = UnityEngine.Object.Instantiate(prefab);
+        instance = Instantiate(prefab);
         var window = instance.GetComponent<LayoutWindow>();
         if (window != null)
             return window;
 
         Debug.LogError("WindowFactory: windowPrefab에 LayoutWindow 컴포넌트가 없습니다.");
-        UnityEngine.Object.Destroy(instance);
+        Destroy(instance);
         instance = null;
         return null;
     }

@@ -32,7 +32,7 @@ public class WindowModePopup : Singleton<WindowModePopup>
     public void Close()
     {
         // Only deactivates the GameObject, so it can be shown again.
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
     #endregion
 

@@ -17,7 +17,7 @@ public class WindowTypePopup : Singleton<WindowTypePopup>
         // 싱글톤 초기화
         base.Awake();
         // Hidden right after the base Awake so the popup appears only when Open is called.
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
         
         // 버튼 이벤트 리스너 등록
         valueButton.onClick.AddListener(() => OnSelectType(WindowType.Value));
@@ -56,14 +56,14 @@ public class WindowTypePopup : Singleton<WindowTypePopup>
         }
         
         PositionAtMouse();
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
         NewWindowManager.instance.SetPopupOpened(true);
     }
     
     // 팝업창 닫기
     public void Close()
     {
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
     #endregion
 
@@ -80,7 +80,7 @@ public class WindowTypePopup : Singleton<WindowTypePopup>
     private void PositionAtMouse()
     {
         // 현재 오브젝트 transform은 자신이 둘러싼 영역 transform
-        RectTransform parentRect = this.transform.parent as RectTransform;
+        RectTransform parentRect = transform.parent as RectTransform;
         // Without a RectTransform parent there is no space to convert into, so the popup keeps its
         // last position.
         if (parentRect == null) return;
@@ -90,7 +90,7 @@ public class WindowTypePopup : Singleton<WindowTypePopup>
         RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, Input.mousePosition, null, out mousePosition);
         // The point is in the parent's local space, so the popup lands on the cursor when its
         // anchors sit at the parent's pivot.
-        this.GetComponent<RectTransform>().anchoredPosition = mousePosition;
+        GetComponent<RectTransform>().anchoredPosition = mousePosition;
     }
     #endregion
 }
