@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Peak.Can.Basic;
-using PCAN = Peak.Can.Basic.PCANBasic;
 
 public static class CANModeExtensions
 {
@@ -212,12 +211,12 @@ public class CANManager : Singleton<CANManager>
         {
             // Only the BUSOFF flag is tested, so other status bits do not stop the wait. Each
             // failed check resets the channel and waits 2 ms, up to about 250 tries within 0.5 s.
-            if ((PCAN.GetStatus((TPCANHandle)PCANDriver.PCANChannel) & TPCANStatus.PCAN_ERROR_BUSOFF) == 0)
+            if ((PCANBasic.GetStatus(PCANDriver.PCANChannel) & TPCANStatus.PCAN_ERROR_BUSOFF) == 0)
             {
                 yield break; // BUSOFF가 해제됨 → 정상 통신 가능
             }
 
-            PCAN.Reset((TPCANHandle)PCANDriver.PCANChannel); // 다시 set, 안정화되지 않음으로 판단되면
+            PCANBasic.Reset(PCANDriver.PCANChannel); // 다시 set, 안정화되지 않음으로 판단되면
             yield return new WaitForSeconds(InitializationCommandDelaySeconds);
             elapsed += InitializationCommandDelaySeconds;
         }
@@ -233,7 +232,7 @@ public class CANManager : Singleton<CANManager>
         {
             // Any status other than exactly OK keeps waiting. After 0.3 s (60 polls of 5 ms) it
             // ends without logging.
-            if (PCAN.GetStatus((TPCANHandle)PCANDriver.PCANChannel) == TPCANStatus.PCAN_ERROR_OK)
+            if (PCANBasic.GetStatus(PCANDriver.PCANChannel) == TPCANStatus.PCAN_ERROR_OK)
                 yield break;
             yield return new WaitForSeconds(0.005f);
             elapsed += 0.005f;
@@ -959,7 +958,7 @@ public class CANTransmitter
 
         System.Array.Copy(data, msg.DATA, copyLen);
 
-        TPCANStatus result = PCAN.WriteFD(handle, ref msg);
+        TPCANStatus result = PCANBasic.WriteFD(handle, ref msg);
         if (result != TPCANStatus.PCAN_ERROR_OK)
         {
             Debug.LogWarning($"CANTransmitter: CAN FD 전송 실패 (0x{id:X3}, {result})");
@@ -980,7 +979,7 @@ public class CANTransmitter
         };
         System.Array.Copy(data, msg.DATA, length);
 
-        TPCANStatus result = PCAN.Write(handle, ref msg);
+        TPCANStatus result = PCANBasic.Write(handle, ref msg);
         if (result != TPCANStatus.PCAN_ERROR_OK)
         {
             Debug.LogWarning($"CANTransmitter: CAN 전송 실패 (0x{id:X3}, {result})");

@@ -1,9 +1,6 @@
 using System;
 using Peak.Can.Basic;
 using UnityEngine;
-using BusHandle = Peak.Can.Basic.TPCANHandle;
-using BusStatus = Peak.Can.Basic.TPCANStatus;
-using ClassicFlags = Peak.Can.Basic.TPCANMessageType;
 
 /// <summary>
 /// Driver for the first PCAN USB channel. Classic CAN runs at 1 Mbit/s, and FD uses the bit timing
@@ -11,10 +8,10 @@ using ClassicFlags = Peak.Can.Basic.TPCANMessageType;
 /// </summary>
 public class PCANDriver : CANDriverBase
 {
-    public const BusHandle PCANChannel = BusHandle.PCAN_USBBUS1;
+    public const TPCANHandle PCANChannel = TPCANHandle.PCAN_USBBUS1;
 
     private readonly CANFDSettings connectionSettings;
-    private readonly BusHandle handle = PCANChannel;
+    private readonly TPCANHandle handle = PCANChannel;
     private bool isFdMode;
 
     public PCANDriver(CANFDSettings connectionSettings)
@@ -31,8 +28,8 @@ public class PCANDriver : CANDriverBase
         // with.
         isFdMode = useFdMode;
 
-        BusStatus status = InitializeChannel();
-        if (status == BusStatus.PCAN_ERROR_OK)
+        TPCANStatus status = InitializeChannel();
+        if (status == TPCANStatus.PCAN_ERROR_OK)
         {
             return true;
         }
@@ -41,7 +38,7 @@ public class PCANDriver : CANDriverBase
         return false;
     }
 
-    private BusStatus InitializeChannel()
+    private TPCANStatus InitializeChannel()
     {
         if (isFdMode)
         {
@@ -57,8 +54,8 @@ public class PCANDriver : CANDriverBase
     {
         // The channel status is checked first, so a channel that is not ready warns even for empty
         // frames or null data.
-        BusStatus state = PCANBasic.GetStatus(handle);
-        if (state != BusStatus.PCAN_ERROR_OK)
+        TPCANStatus state = PCANBasic.GetStatus(handle);
+        if (state != TPCANStatus.PCAN_ERROR_OK)
         {
             Debug.LogWarning("PCAN 채널이 준비되지 않았습니다. 전송을 시도하기 전에 연결 설정을 확인하세요.");
 
@@ -95,15 +92,15 @@ public class PCANDriver : CANDriverBase
         TPCANMsgFD msg = new TPCANMsgFD
         {
             ID = id,
-            MSGTYPE = ClassicFlags.PCAN_MESSAGE_STANDARD | ClassicFlags.PCAN_MESSAGE_FD,
+            MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD | TPCANMessageType.PCAN_MESSAGE_FD,
             DLC = CANDlcUtility.LengthToFdDlc(payloadLength),
             DATA = new byte[64]
         };
 
         Array.Copy(data, msg.DATA, payloadLength);
 
-        BusStatus status = PCANBasic.WriteFD(handle, ref msg);
-        if (status != BusStatus.PCAN_ERROR_OK)
+        TPCANStatus status = PCANBasic.WriteFD(handle, ref msg);
+        if (status != TPCANStatus.PCAN_ERROR_OK)
         {
             Debug.LogWarning($"PCAN CAN FD 전송 실패: 0x{id:X3}, {status}");
         }
@@ -117,15 +114,15 @@ public class PCANDriver : CANDriverBase
         TPCANMsg msg = new TPCANMsg
         {
             ID = id,
-            MSGTYPE = ClassicFlags.PCAN_MESSAGE_STANDARD,
+            MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD,
             LEN = payloadLength,
             DATA = new byte[8]
         };
 
         Array.Copy(data, msg.DATA, payloadLength);
 
-        BusStatus status = PCANBasic.Write(handle, ref msg);
-        if (status != BusStatus.PCAN_ERROR_OK)
+        TPCANStatus status = PCANBasic.Write(handle, ref msg);
+        if (status != TPCANStatus.PCAN_ERROR_OK)
         {
             Debug.LogWarning($"PCAN CAN 전송 실패: 0x{id:X3}, {status}");
         }
@@ -145,9 +142,9 @@ public class PCANDriver : CANDriverBase
     {
         TPCANMsgFD receivedMessage = default;
         TPCANTimestamp timestamp = default;
-        BusStatus status = PCANBasic.ReadFD(handle, ref receivedMessage, ref timestamp);
+        TPCANStatus status = PCANBasic.ReadFD(handle, ref receivedMessage, ref timestamp);
 
-        if (status == BusStatus.PCAN_ERROR_OK)
+        if (status == TPCANStatus.PCAN_ERROR_OK)
         {
             frame = ConvertFd(receivedMessage);
             return ReadLoopResult.Success;
@@ -161,9 +158,9 @@ public class PCANDriver : CANDriverBase
     {
         TPCANMsg receivedMessage = default;
         TPCANTimestamp timestamp = default;
-        BusStatus status = PCANBasic.Read(handle, ref receivedMessage, ref timestamp);
+        TPCANStatus status = PCANBasic.Read(handle, ref receivedMessage, ref timestamp);
 
-        if (status == BusStatus.PCAN_ERROR_OK)
+        if (status == TPCANStatus.PCAN_ERROR_OK)
         {
             frame = ConvertStandard(receivedMessage);
             return ReadLoopResult.Success;
@@ -177,18 +174,18 @@ public class PCANDriver : CANDriverBase
     /// OVERRUN is tested first, so a status that also carries queue or bus bits yields Idle. Any
     /// other status is logged and also returns Retry.
     /// </summary>
-    private ReadLoopResult ClassifyReadStatus(BusStatus status)
+    private ReadLoopResult ClassifyReadStatus(TPCANStatus status)
     {
-        if ((status & BusStatus.PCAN_ERROR_OVERRUN) != 0)
+        if ((status & TPCANStatus.PCAN_ERROR_OVERRUN) != 0)
         {
             return ReadLoopResult.Idle;
         }
 
-        if ((status & (BusStatus.PCAN_ERROR_QRCVEMPTY
-            | BusStatus.PCAN_ERROR_QOVERRUN
-            | BusStatus.PCAN_ERROR_QXMTFULL
-            | BusStatus.PCAN_ERROR_BUSHEAVY
-            | BusStatus.PCAN_ERROR_BUSPASSIVE)) != 0)
+        if ((status & (TPCANStatus.PCAN_ERROR_QRCVEMPTY
+            | TPCANStatus.PCAN_ERROR_QOVERRUN
+            | TPCANStatus.PCAN_ERROR_QXMTFULL
+            | TPCANStatus.PCAN_ERROR_BUSHEAVY
+            | TPCANStatus.PCAN_ERROR_BUSPASSIVE)) != 0)
         {
             return ReadLoopResult.Retry;
         }
