@@ -34,7 +34,7 @@ public struct CANMSG
         }
 
         // At most dlc bytes are copied, and the remaining bytes stay zero.
-        int copyLength = System.Math.Min((int)message.dlc, payload.Length);
+        int copyLength = System.Math.Min(message.dlc, payload.Length);
         System.Array.Copy(payload, message.data, copyLength);
         return message;
     }
@@ -43,7 +43,7 @@ public struct CANMSG
     {
         int managedLength = data?.Length ?? 0;
         // Bounded by both dlc and the array, so a DLC above the array length never reads past it.
-        return System.Math.Min((int)dlc, managedLength);
+        return System.Math.Min(dlc, managedLength);
     }
 
     public byte[] ToManagedPayload()

@@ -590,9 +590,7 @@ public class CANParser
 
     public SensorData Parse(CANFrame frame)
     {
-        SensorData sensorData;
-        uint baseId;
-        return TryParse(frame, out baseId, out sensorData) ? sensorData : null;
+        return TryParse(frame, out _, out SensorData sensorData) ? sensorData : null;
     }
 
     public bool TryGetSensorBaseId(CANFrame frame, out uint baseId)

@@ -143,12 +143,12 @@ public class ConnectionSettingsWindow : LayoutWindow
         int selectedIndex = bitRatePresetsDropdown != null ? bitRatePresetsDropdown.value : -1;
         bool hasSelectedPreset = TryGetPresetByIndex(selectedIndex, out CANFDSettings selectedPreset);
 
-        ValidateUIntInput(nominalTimeSeg1Input, (uint)(hasSelectedPreset ? selectedPreset.nom_tseg1 : 0));
-        ValidateUIntInput(nominalTimeSeg2Input, (uint)(hasSelectedPreset ? selectedPreset.nom_tseg2 : 0));
-        ValidateUIntInput(nominalSJWInput, (uint)(hasSelectedPreset ? selectedPreset.nom_sjw : 0));
-        ValidateUIntInput(dataTimeSeg1Input, (uint)(hasSelectedPreset ? selectedPreset.data_tseg1 : 0));
-        ValidateUIntInput(dataTimeSeg2Input, (uint)(hasSelectedPreset ? selectedPreset.data_tseg2 : 0));
-        ValidateUIntInput(dataSJWInput, (uint)(hasSelectedPreset ? selectedPreset.data_sjw : 0));
+        ValidateUIntInput(nominalTimeSeg1Input, hasSelectedPreset ? selectedPreset.nom_tseg1 : 0);
+        ValidateUIntInput(nominalTimeSeg2Input, hasSelectedPreset ? selectedPreset.nom_tseg2 : 0);
+        ValidateUIntInput(nominalSJWInput, hasSelectedPreset ? selectedPreset.nom_sjw : 0);
+        ValidateUIntInput(dataTimeSeg1Input, hasSelectedPreset ? selectedPreset.data_tseg1 : 0);
+        ValidateUIntInput(dataTimeSeg2Input, hasSelectedPreset ? selectedPreset.data_tseg2 : 0);
+        ValidateUIntInput(dataSJWInput, hasSelectedPreset ? selectedPreset.data_sjw : 0);
 
         CalcValueUIs();
     }
@@ -539,7 +539,7 @@ public class ConnectionSettingsWindow : LayoutWindow
             return 0.0;
 
         uint totalTQ = brp * (1 + tseg1 + tseg2);
-        return (double)f_clock / (double)totalTQ / 1000.0; // kbps
+        return (double)f_clock / totalTQ / 1000.0; // kbps
     }
 
     /// <summary>
@@ -552,7 +552,7 @@ public class ConnectionSettingsWindow : LayoutWindow
         if(totalTQ == 0)
             return 0.0;
 
-        return (double)(1 + tseg1) / (double)totalTQ * 100.0; // %
+        return (double)(1 + tseg1) / totalTQ * 100.0; // %
     }
 
     /// <summary>

@@ -79,11 +79,9 @@ public class SaveDataManager : Singleton<SaveDataManager>
 
         foreach (var preset in IDSelectionManager.instance.UserPresets)
         {
-            HeatmapSensorManager hm;
-
             // Only IDs without an existing manager get one, so repeated calls do not create
             // duplicates.
-            if (!HeatmapSensorManager.instances.TryGetValue(preset.id, out hm))
+            if (!HeatmapSensorManager.instances.TryGetValue(preset.id, out _))
             {
                 HeatmapSensorManagerFactory.instance.Create(preset);
             }
