@@ -24,7 +24,7 @@ public static class CANDlcUtility
         // Lengths round up to the next FD size: 13 bytes gives code 10 (16 bytes). A negative
         // length gives 0, and anything over 64 gives 15.
         int length = ClampFdDataLength(payloadLength);
-        if (length <= 8) return (byte)length;
+        if (length <= ClassicMaxDataLength) return (byte)length;
         if (length <= 12) return 9;
         if (length <= 16) return 10;
         if (length <= 20) return 11;
@@ -37,7 +37,7 @@ public static class CANDlcUtility
     public static int FdDlcToLength(byte dlc)
     {
         // Codes above 15 map to length 0.
-        if (dlc <= 8) return dlc;
+        if (dlc <= ClassicMaxDataLength) return dlc;
         return dlc switch
         {
             9 => 12,

@@ -674,10 +674,10 @@ public class CANParser
         // Example: 20 values with 2 unused need 18*2 = 36 bytes, or 38 when a 2-byte temperature
         // follows.
         int payloadValueCount = expectedValueCount - SensorFrameLayout.GetUnusedTwoByteOneIdCount(baseId);
-        int requiredDlc = payloadValueCount * 2;
+        int requiredDlc = payloadValueCount * SensorFrameLayout.BytesPerValue;
         if (SensorFrameLayout.HasTemperature(baseId, CANMode.TwoByteOneID))
         {
-            requiredDlc += 2;
+            requiredDlc += SensorFrameLayout.BytesPerValue;
         }
 
         if (frame.Dlc < requiredDlc)
@@ -699,7 +699,7 @@ public class CANParser
 
             // payloadIndex counts only used slots, so unused indices take no bytes and the payload
             // stays packed. For example, if slot 2 is unused, slot 3 is read from byte offset 4.
-            int offset = payloadIndex * 2;
+            int offset = payloadIndex * SensorFrameLayout.BytesPerValue;
             int specificValue;
             if (!frame.TryReadUInt16LittleEndian(offset, out specificValue))
             {
@@ -945,13 +945,13 @@ public class CANTransmitter
     private void SendFd(uint id, byte dlc, byte[] data)
     {
         // bytes 64개 보장
-        int copyLen = Mathf.Min(Mathf.Min(dlc, data.Length), 64);
+        int copyLen = Mathf.Min(Mathf.Min(dlc, data.Length), CANDlcUtility.FdMaxDataLength);
         TPCANMsgFD msg = new TPCANMsgFD
         {
             ID = id,
             MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD | TPCANMessageType.PCAN_MESSAGE_FD,
             DLC = CANDlcUtility.LengthToFdDlc(copyLen),
-            DATA = new byte[64]
+            DATA = new byte[CANDlcUtility.FdMaxDataLength]
         };
 
         System.Array.Copy(data, msg.DATA, copyLen);
@@ -967,13 +967,13 @@ public class CANTransmitter
     {
         // A classic frame carries at most 8 bytes. For example, DLC 12 with 10 data bytes sends 8.
         byte length = (byte)Mathf.Min(dlc, data.Length);      
-        length = (byte)Mathf.Min(length,8);                    
+        length = (byte)Mathf.Min(length,CANDlcUtility.ClassicMaxDataLength);                    
         TPCANMsg msg = new TPCANMsg
         {
             ID = id,
             MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD,
             LEN = length,
-            DATA = new byte[8]                   
+            DATA = new byte[CANDlcUtility.ClassicMaxDataLength]                   
         };
         System.Array.Copy(data, msg.DATA, length);
 
@@ -1027,7 +1027,7 @@ public sealed class CAN20FrameBuffer
         }
 
         int valuesInFrame = valueCountsByFrame[frameIndex];
-        int requiredBytes = valuesInFrame * 2;
+        int requiredBytes = valuesInFrame * SensorFrameLayout.BytesPerValue;
         if (!frame.HasAtLeast(requiredBytes))
         {
             return false;

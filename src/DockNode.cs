@@ -69,7 +69,7 @@ public class SplitNode : DockNode
     /// value is treated as 0.
     /// </summary>
     public float dividerSize = 6;
-    public float ratio = 0.5f;  // 현재 분할 위치
+    public float ratio = DockLayoutRules.DefaultSplitRatio;  // 현재 분할 위치
 
     [Header("Split Children")]
     public DockNode first;

@@ -66,7 +66,7 @@ public static class DockSystem
         DockNode liveParent = liveTarget.parent; 
 
         WindowNode newNode = new WindowNode(newWindow);
-        SplitNode splitNode = new SplitNode { direction = direction, ratio = 0.5f };
+        SplitNode splitNode = new SplitNode { direction = direction, ratio = DockLayoutRules.DefaultSplitRatio };
 
         // SetChildren rewrites liveTarget.parent to the new split. That is why ReplaceNode
         // receives the parent read above: reading it afterwards would find the split itself.

@@ -16,7 +16,7 @@ public class DummyDataGenerator : MonoBehaviour
     /// <summary>
     /// Always 36 values; the manager copies only as many as fit its own array.
     /// </summary>
-    private readonly float[] values = new float[36];
+    private readonly float[] values = new float[SensorFrameLayout.UnifiedValueCount];
 
     private void Update()
     {

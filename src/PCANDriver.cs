@@ -94,7 +94,7 @@ public class PCANDriver : CANDriverBase
             ID = id,
             MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD | TPCANMessageType.PCAN_MESSAGE_FD,
             DLC = CANDlcUtility.LengthToFdDlc(payloadLength),
-            DATA = new byte[64]
+            DATA = new byte[CANDlcUtility.FdMaxDataLength]
         };
 
         Array.Copy(data, msg.DATA, payloadLength);
@@ -116,7 +116,7 @@ public class PCANDriver : CANDriverBase
             ID = id,
             MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD,
             LEN = payloadLength,
-            DATA = new byte[8]
+            DATA = new byte[CANDlcUtility.ClassicMaxDataLength]
         };
 
         Array.Copy(data, msg.DATA, payloadLength);

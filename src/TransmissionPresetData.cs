@@ -29,7 +29,7 @@ public class TransmissionPresetData
         if (string.IsNullOrWhiteSpace(name))
             name = DefaultPresetName;
 
-        int normalizedDlc = Mathf.Clamp(dlc, 0, 8);
+        int normalizedDlc = Mathf.Clamp(dlc, 0, CANDlcUtility.ClassicMaxDataLength);
         dlc = (byte)normalizedDlc;
 
         if (data == null)
@@ -58,9 +58,9 @@ public class TransmissionPresetData
             return false;
         }
 
-        if (dlc > 8)
+        if (dlc > CANDlcUtility.ClassicMaxDataLength)
         {
-            failureReason = $"DLC는 {8} 이하여야 합니다.";
+            failureReason = $"DLC는 {CANDlcUtility.ClassicMaxDataLength} 이하여야 합니다.";
             return false;
         }
 

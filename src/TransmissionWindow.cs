@@ -282,7 +282,7 @@ public class TransmissionWindow : LayoutWindow
 	private bool TryParseDlc(out byte dlc, out string failureReason)
 	{
 		// DLC is decimal, 0 to 8. Anything else, including empty input, fails.
-		if (!byte.TryParse(dlcInput != null ? dlcInput.text.Trim() : string.Empty, out dlc) || dlc > 8)
+		if (!byte.TryParse(dlcInput != null ? dlcInput.text.Trim() : string.Empty, out dlc) || dlc > CANDlcUtility.ClassicMaxDataLength)
 		{
 			failureReason = "DLC 형식이 잘못되었습니다.";
 			return false;
