@@ -401,10 +401,10 @@ public class CANManager : Singleton<CANManager>
             return;
         }
 
-        StartCoroutine(SystemBiasCoroutineNew());
+        StartCoroutine(PresetSystemBiasCoroutine());
     }
 
-    private IEnumerator SystemBiasCoroutineNew()
+    private IEnumerator PresetSystemBiasCoroutine()
     {
         // 사용자 프리셋 데이터 가져오기
         if (IDSelectionManager.instance == null)

@@ -83,9 +83,9 @@ public class ContactPointWindow : RenderCameraWindowBase
         ContactPointManager.instance?.RegisterWindow(this);
     }
 
-    public override void Initialize(string windowName, WindowType windowId, WindowMode windowMode, uint targetID = 0)
+    public override void Initialize(string windowName, WindowType windowType, WindowMode windowMode, uint targetID = 0)
     {
-        base.Initialize(windowName, windowId, windowMode, targetID);
+        base.Initialize(windowName, windowType, windowMode, targetID);
         RefreshCameraState();
     }
 

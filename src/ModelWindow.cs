@@ -3,12 +3,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // 마우스 왼클 회전, 우클 회전, 마우스 휠 줌-in/out만 가능
+/// <summary>
+/// Orbits the pivot with left drag, rolls it about the view axis with right drag, and zooms with
+/// the wheel.
+/// </summary>
 public class ModelCameraController : MonoBehaviour
 {
-    /// <summary>
-    /// Orbits the pivot with left drag, spins it about its own up axis with right drag, and zooms
-    /// with the wheel.
-    /// </summary>
     [Header("References")]
     [SerializeField] private ModelWindow modelWindow;
     [SerializeField] private Transform pivot;

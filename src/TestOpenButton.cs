@@ -22,10 +22,10 @@ public class TestOpenButton : MonoBehaviour
             return;
         }
 
-        openButton.onClick.AddListener(OnClickOpenSettings);
+        openButton.onClick.AddListener(OnClickOpenTestWindow);
     }
 
-    private void OnClickOpenSettings()
+    private void OnClickOpenTestWindow()
     {
         // 버튼 클릭 시 테스트 윈도우 생성
         if(windowPrefab != null)

@@ -26,8 +26,8 @@ public class WindowTypePopup : Singleton<WindowTypePopup>
         contactPointListButton.onClick.AddListener(() => OnSelectType(WindowType.ContactPointList));
     }
     
-    #region Call from DockRoot
-    // 항목 생성창 열기 (DockRoot에서 호출)
+    #region Call from NewWindowManager
+    // 항목 생성창 열기 (NewWindowManager에서 호출)
     public void Open(WindowCategory category)
     {
         // Each category shows exactly two of the four buttons and hides the rest, so nothing from

@@ -27,11 +27,11 @@ public class IDSelectionPresetData
             return false;
         }
 
-        // The range covers sensorCount consecutive IDs starting at id; for example, id 0x10 with a
+        // The range covers idCount consecutive IDs starting at id; for example, id 0x10 with a
         // count of 4 spans 0x10–0x13.
-        uint sensorCount = SensorFrameLayout.GetIdRangeSize(mode);
+        uint idCount = SensorFrameLayout.GetIdRangeSize(mode);
         uint rangeStart = id;
-        uint rangeEnd = id + sensorCount - 1;
+        uint rangeEnd = id + idCount - 1;
         // Without an IDSelectionManager instance, the overlap check is skipped.
         if (IDSelectionManager.instance != null)
         {
