@@ -38,8 +38,7 @@ public abstract class CANActionButtonBase : MonoBehaviour
 
     private void OnClickButton()
     {
-        CANManager manager = CANManager.instance;
-        if (manager == null)
+        if (CANManager.instance == null)
         {
             Debug.LogWarning($"{GetType().Name}: CANManager 인스턴스가 준비되지 않았습니다.");
             return;
