@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-public class CanJobTests : TestScene
+public class CanTests : TestScene
 {
     private static readonly int[] Flat = { 1000, 1000, 1000, 1000 };
 

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-public class WindowJobTests : TestScene
+public class WindowTests : TestScene
 {
     private void OpenIdSelection(string category, string type = null)
     {
